@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using log4net;
+using log4net.Appender;
+using System.Timers;
+using log4net.Core;
+
+namespace FennoRel.Log4net
+{
+    public class LogEventRaiser
+    {
+        #region Properties
+
+        public Level LogLevel{ get; set; }
+
+        public int Interval { get; set; }
+        #endregion
+
+        #region Events
+        public delegate void LogMessageDelegate(object sender, LogEventArgs e);
+        private LogMessageDelegate logMessage;
+
+        public event LogMessageDelegate LogMessage
+        {
+            add
+            {
+                LogMessageDelegate logMessageDelegate;
+                LogMessageDelegate check = this.logMessage;
+                do
+                {
+                    logMessageDelegate = check;
+                    LogMessageDelegate logMessageDelegate1 = (LogMessageDelegate)Delegate.Combine(logMessageDelegate, value);
+                    check = System.Threading.Interlocked.CompareExchange<LogMessageDelegate>(ref this.logMessage, logMessageDelegate1, logMessageDelegate);
+                }
+                while (check != logMessageDelegate);
+            }
+            remove
+            {
+                LogMessageDelegate logMessageDelegate;
+                LogMessageDelegate check = this.logMessage;
+                do
+                {
+                    logMessageDelegate = check;
+                    LogMessageDelegate logMessageDelegate1 = (LogMessageDelegate)Delegate.Remove(logMessageDelegate, value);
+                    check = System.Threading.Interlocked.CompareExchange<LogMessageDelegate>(ref this.logMessage, logMessageDelegate1, logMessageDelegate);
+                }
+                while (check != logMessageDelegate);
+            }
+        }
+
+
+        protected virtual void OnLogMessage(LoggingEvent logEvent)
+        {
+            if (logMessage != null)
+                logMessage(this, new LogEventArgs()
+                {
+                    Message = logEvent.RenderedMessage,
+                    TimeStamp = logEvent.TimeStamp,
+                    RawEvent = logEvent
+                });
+        }
+        #endregion
+
+        #region Definitions
+        ILog log = LogManager.GetLogger(typeof(global::FennoRel.Log4net.LogEventRaiser));
+        MemoryAppender appender = new MemoryAppender();
+        System.Timers.Timer logTimer = new System.Timers.Timer();
+
+        #endregion
+
+
+
+        #region Constructor
+        public LogEventRaiser()
+        {
+            this.Interval = 1000;
+            this.LogLevel = log4net.Core.Level.Info;
+
+            var hierarchy = LogManager.GetRepository() as log4net.Repository.Hierarchy.Hierarchy;
+            hierarchy.Root.AddAppender(appender);
+            hierarchy.Configured = true;
+            appender.ActivateOptions();
+            logTimer.Interval = this.Interval;
+            logTimer.Elapsed += new ElapsedEventHandler(logTimer_Elapsed);
+            logTimer.Start();
+
+        }
+        #endregion
+
+        void logTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            foreach(var item in appender.GetEvents())
+            {
+                if(item.Level.Value >= LogLevel.Value)
+                    OnLogMessage(item);
+            }
+            appender.Clear();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace FennoRel.SQL.DatabaseScan
+{
+    public class PrimaryKeyConstraint : Constraint
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace FennoRel.SQL.DatabaseScan
+{
+    public class View : Table
+    {
+        public View() : base() { }
+    }
+}

@@ -1,0 +1,4 @@
+namespace FennoRel.SQL
+{
+    public enum ObjectType { P, FN, TF, V, TR, IF };
+}

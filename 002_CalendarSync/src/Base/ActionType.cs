@@ -1,0 +1,10 @@
+namespace CalendarSync.Base
+{
+    public enum ActionType
+    {
+        None,
+        Created,
+        Updated,
+        Deleted
+    }
+}

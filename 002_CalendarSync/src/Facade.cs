@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CalendarSync.Base;
+using CalendarSync.Help;
+using CalendarSync.Provider;
+using Google.GData.Client;
+using log4net;
+using CalendarSync.Properties;
+using log4net.Config;
+using System.Data.Linq;
+using System.Data.Linq.Mapping;
+
+namespace CalendarSync
+{
+    public class Facade
+    {
+        private DateTime? startDate;
+        private DateTime? endDate;
+        private string connectionString;
+        private ILog log;
+        public ILog Log { get { return log; } set { log = value; Logger.Log4Net = log; } }
+        private int agentId;
+
+        public Facade(string connectionString, Dictionary<int, string> paramters,int agentId)
+        {
+            ConnectionString = connectionString;
+            this.agentId = agentId;
+            var x = 0;
+            var y = 0;
+            int.TryParse(paramters[(int)CalendarParameter.CalendarStartWeek], out x);
+            int.TryParse(paramters[(int)CalendarParameter.CalendarEndWeek], out y);
+
+                                     StartDate =
+                DateTime.Now.Date.AddDays(x*7);
+
+                                        EndDate = DateTime.Now.Date.AddDays(y*7);
+            
+        }
+
+        public string ConnectionString
+        {
+            set { connectionString = value; }
+            get { return connectionString; }
+        }
+
+
+        public DateTime? EndDate
+        {
+            get { return (endDate ?? (DateTime.Now.AddDays(364).Date)); }
+            set { endDate = value; }
+        }
+
+        public DateTime? StartDate
+        {
+            get { return (startDate ?? (DateTime.Now.AddDays(-14).Date)); }
+            set { startDate = value; }
+        }
+
+
+        public void Run()
+        {
+            if (string.IsNullOrEmpty(ConnectionString)) ConnectionString = Settings.Default.wbMasterConnectionString;
+
+            var resses = new List<Ress>();
+            Exchange calendarProvider;
+            Gmail calendarProvider1;
+
+            
+            using (var conn = new FennoRelDataContext(ConnectionString))
+            {
+                resses.AddRange(conn.Resses.Where(x => x.CalendarImportUser != string.Empty && x.CalendarImportPassword != string.Empty && x.CalendarImportSyncAction != 0 && x.Emp != null && (x.Emp.DomainLoginName != string.Empty)).ToList());
+                var ignoreCats = conn.GetSysVal("575").ConvertToList();
+                var sys862 = new decimal(0);
+                decimal.TryParse(conn.GetSysVal("862"), out sys862);
+                var sys877 = int.Parse(conn.GetSysVal("877"));
+                
+                foreach (var ress in resses.Where(x => x.CalendarImportSyncAction != 0 && x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < sys877))
+                {
+                    Logger.Ress = ress;
+                    Logger.SessionId = Guid.NewGuid().ToString();
+                    Logger.ConnectionString = ConnectionString;
+                    try
+                    {
+                        ress.CalenderImportLastSyncSuccessful = true;
+                        Logger.Log("Start", null);
+                        switch ((ProviderType) (ress.CalendarImportType ?? 0))
+                        {
+                            case ProviderType.ExhangeProvider:
+                                calendarProvider = new Exchange
+                                                           {
+                                                               IgnoreCats = ignoreCats,
+                                                               ConnectionString = ConnectionString,
+                                                               Ress = ress,
+                                                               StartDate = StartDate,
+                                                               EndDate = EndDate,
+                                                               AgentId = agentId,
+                                                               Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
+
+                                                           };
+                                calendarProvider.Run();
+                                break;
+                            case ProviderType.GmailProvider:
+                                calendarProvider1 = new Gmail
+                                                            {
+                                                                IgnoreCats = ignoreCats,
+                                                                ConnectionString = ConnectionString,
+                                                                Ress = ress,
+                                                                StartDate = StartDate,
+                                                                EndDate = EndDate,
+                                                                AgentId = agentId,
+                                                                Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
+                                                            };
+                                calendarProvider1.Run();
+                                break;
+                        }
+                        Logger.Log("Succesfull finish", null);
+                    }
+                    catch (InvalidCredentialsException)
+                    {
+                        LoginFailed(ress, conn);
+                        
+                    }
+
+                    catch (System.Net.WebException exc)
+                    {
+                        if(exc.Message == "The remote server returned an error: (401) Unauthorized.")
+                        {
+                            // Username or password wrong
+                            LoginFailed(ress, conn);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Log("Finish, but with error", e);
+                        ress.CalendarImportLastSyncKey = null;
+                        
+                    }
+                    finally
+                    {
+                        try
+                        {
+                            calendarProvider = null;
+                            calendarProvider1 = null;
+                            ress.CalendarImportLastSync = DateTime.Now;
+                            conn.SubmitChanges();
+                        }
+                        catch(ChangeConflictException conflicts)
+                        {
+                            Console.WriteLine(conflicts.Message);
+
+                            foreach (ObjectChangeConflict occ in conn.ChangeConflicts)
+                            {
+                                
+                                MetaTable metatable = conn.Mapping.GetTable(occ.Object.GetType());
+                                Ress entityInConflict = (Ress) occ.Object;
+                                Console.WriteLine("Table name: {0}", metatable.TableName);
+                                Console.Write("Customer ID: ");
+                                Console.WriteLine(entityInConflict.RessID);
+                                Console.ReadLine();
+                            }
+
+
+                        }
+                        
+                    }
+
+                }
+
+            }
+        }
+
+        private void LoginFailed(Ress ress, FennoRelDataContext conn)
+        {
+            ress.CalendarImportFailedLoginAttemptCount++;
+            var sys877 = int.Parse(conn.GetSysVal("877"));
+            if (sys877 <= ress.CalendarImportFailedLoginAttemptCount)
+            {
+                string txt =
+                    "Calendar import has been disabled for your account until you change username, password or server because of to many failed login attempts.";
+                txt += Environment.NewLine + Environment.NewLine;
+                txt += "These settings can be changed from the my settings sidebar";
+
+                int? sid = 7;
+                int? kid = null;
+                int? pid = null;
+                int? akqnr = null;
+                int? resultId = null;
+                conn.ConversationsAdd(ress.RessID, txt, ref sid, ref kid, ref pid, ref akqnr, true, false, null, true,
+                                      "CalendarImportMaxFailedLoginAttempt", false, true, ref resultId);
+                ress.CalendarImportSyncAction = 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ContactsSync
+{
+    enum ProviderType
+    {
+        GmailProvider = 1,
+        ExhangeProvider = 2
+    }
+}
