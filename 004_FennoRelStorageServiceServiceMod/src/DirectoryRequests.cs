@@ -2,7 +2,7 @@ namespace FennoRel.StorageService.ServiceModel
 {
     using System.Collections.Generic;
 
-    using ServiceStack.ServiceHost;
+    using ServiceStack;
 
     public class DirectoryInfoRequest : IReturn<DirectoryModel>
     {

@@ -2,7 +2,7 @@ namespace FennoRel.StorageService.ServiceModel
 {
     using System.IO;
 
-    using ServiceStack.ServiceHost;
+    using ServiceStack;
 
     public class FileInfoRequest : IReturn<FileModel>
     {

@@ -406,6 +406,25 @@ namespace FennoRel.SQL
         }
 
         /// <summary>
+        /// Runs the code as RunSQLCode(sqlCode, acceptGo) does. With throwException false a
+        /// SqlException is logged and not thrown.
+        /// </summary>
+        public void RunSQLCode(string sqlCode, bool acceptGo = true, bool throwException = true)
+        {
+            try
+            {
+                RunSQLCode(sqlCode, acceptGo);
+            }
+            catch (SqlException ex)
+            {
+                if (throwException)
+                    throw;
+
+                LogSqlExecptionErrors(ex, log);
+            }
+        }
+
+        /// <summary>
         /// Executes Scalar with the given SQL string.
         /// </summary>
         /// <param name="sqlCode"></param>
@@ -702,7 +721,7 @@ namespace FennoRel.SQL
             return false;
         }
 
-        private static string EscapeIdentifier(string name)
+        internal static string EscapeIdentifier(string name)
         {
             return name == null ? null : name.Replace("]", "]]");
         }
