@@ -1083,5 +1083,516 @@ namespace CalendarSync
 			entity.TaskRe = null;
 		}
 	}
+	
+	/// <summary>
+	/// Row of dbo.Task. It owns the TaskRes rows whose TaskId equals its own.
+	/// </summary>
+	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.Task")]
+	public class Task : INotifyPropertyChanging, INotifyPropertyChanged
+	{
+		
+		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
+		
+		private int _TaskId;
+		
+		private EntitySet<TaskRe> _TaskRes;
+
+		public Task()
+		{
+			this._TaskRes = new EntitySet<TaskRe>(new Action<TaskRe>(this.attach_TaskRes), new Action<TaskRe>(this.detach_TaskRes));
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_TaskId", AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]
+		public int TaskId
+		{
+			get
+			{
+				return this._TaskId;
+			}
+			set
+			{
+				if ((this._TaskId != value))
+				{
+					this.SendPropertyChanging();
+					this._TaskId = value;
+					this.SendPropertyChanged("TaskId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.AssociationAttribute(Name="Task_TaskRe", Storage="_TaskRes", ThisKey="TaskId", OtherKey="TaskId")]
+		public EntitySet<TaskRe> TaskRes
+		{
+			get
+			{
+				return this._TaskRes;
+			}
+			set
+			{
+				this._TaskRes.Assign(value);
+			}
+		}
+		
+		public event PropertyChangingEventHandler PropertyChanging;
+		
+		public event PropertyChangedEventHandler PropertyChanged;
+		
+		protected virtual void SendPropertyChanging()
+		{
+			if ((this.PropertyChanging != null))
+			{
+				this.PropertyChanging(this, emptyChangingEventArgs);
+			}
+		}
+		
+		protected virtual void SendPropertyChanged(String propertyName)
+		{
+			if ((this.PropertyChanged != null))
+			{
+				this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
+		
+		private void attach_TaskRes(TaskRe entity)
+		{
+			this.SendPropertyChanging();
+			entity.Task = this;
+		}
+		
+		private void detach_TaskRes(TaskRe entity)
+		{
+			this.SendPropertyChanging();
+			entity.Task = null;
+		}
+	}
+
+	/// <summary>
+	/// Row of dbo.CapUsed: the hours a resource spends on a task resource line from DayDate on.
+	/// It belongs to one TaskRe through RefId.
+	/// </summary>
+	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.CapUsed")]
+	public class CapUsed : INotifyPropertyChanging, INotifyPropertyChanged
+	{
+		
+		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
+		
+		private int _RecId;
+		
+		private System.Nullable<int> _ResId;
+		
+		private System.Nullable<System.DateTime> _DayDate;
+		
+		private decimal _HrsUsed;
+		
+		private int _RefId;
+		
+		private EntityRef<TaskRe> _TaskRe;
+
+		public CapUsed()
+		{
+			this._TaskRe = default(EntityRef<TaskRe>);
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_RecId", AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]
+		public int RecId
+		{
+			get
+			{
+				return this._RecId;
+			}
+			set
+			{
+				if ((this._RecId != value))
+				{
+					this.SendPropertyChanging();
+					this._RecId = value;
+					this.SendPropertyChanged("RecId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResId", DbType="Int")]
+		public System.Nullable<int> ResId
+		{
+			get
+			{
+				return this._ResId;
+			}
+			set
+			{
+				if ((this._ResId != value))
+				{
+					this.SendPropertyChanging();
+					this._ResId = value;
+					this.SendPropertyChanged("ResId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_DayDate", DbType="DateTime")]
+		public System.Nullable<System.DateTime> DayDate
+		{
+			get
+			{
+				return this._DayDate;
+			}
+			set
+			{
+				if ((this._DayDate != value))
+				{
+					this.SendPropertyChanging();
+					this._DayDate = value;
+					this.SendPropertyChanged("DayDate");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_HrsUsed", DbType="Decimal(18,2) NOT NULL")]
+		public decimal HrsUsed
+		{
+			get
+			{
+				return this._HrsUsed;
+			}
+			set
+			{
+				if ((this._HrsUsed != value))
+				{
+					this.SendPropertyChanging();
+					this._HrsUsed = value;
+					this.SendPropertyChanged("HrsUsed");
+				}
+			}
+		}
+		
+		/// <summary>
+		/// The TaskResId of the owning TaskRe; once TaskRe has been loaded or assigned, change the
+		/// link through TaskRe instead.
+		/// </summary>
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_RefId", DbType="Int NOT NULL")]
+		public int RefId
+		{
+			get
+			{
+				return this._RefId;
+			}
+			set
+			{
+				if ((this._RefId != value))
+				{
+					if (this._TaskRe.HasLoadedOrAssignedValue)
+					{
+						throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
+					}
+					this.SendPropertyChanging();
+					this._RefId = value;
+					this.SendPropertyChanged("RefId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.AssociationAttribute(Name="TaskRe_CapUsed", Storage="_TaskRe", ThisKey="RefId", OtherKey="TaskResId", IsForeignKey=true)]
+		public TaskRe TaskRe
+		{
+			get
+			{
+				return this._TaskRe.Entity;
+			}
+			set
+			{
+				TaskRe previousValue = this._TaskRe.Entity;
+				if (((previousValue != value) 
+							|| (this._TaskRe.HasLoadedOrAssignedValue == false)))
+				{
+					this.SendPropertyChanging();
+					if ((previousValue != null))
+					{
+						this._TaskRe.Entity = null;
+						previousValue.CapUseds.Remove(this);
+					}
+					this._TaskRe.Entity = value;
+					if ((value != null))
+					{
+						value.CapUseds.Add(this);
+						this._RefId = value.TaskResId;
+					}
+					else
+					{
+						this._RefId = default(int);
+					}
+					this.SendPropertyChanged("TaskRe");
+				}
+			}
+		}
+		
+		public event PropertyChangingEventHandler PropertyChanging;
+		
+		public event PropertyChangedEventHandler PropertyChanged;
+		
+		protected virtual void SendPropertyChanging()
+		{
+			if ((this.PropertyChanging != null))
+			{
+				this.PropertyChanging(this, emptyChangingEventArgs);
+			}
+		}
+		
+		protected virtual void SendPropertyChanged(String propertyName)
+		{
+			if ((this.PropertyChanged != null))
+			{
+				this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
+	}
+
+	/// <summary>
+	/// Links an absence (RessFerie row) of a resource on one day to an event id in an outside
+	/// calendar.
+	/// </summary>
+	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.AbsenceExternalLink")]
+	public class AbsenceExternalLink : INotifyPropertyChanging, INotifyPropertyChanged
+	{
+		
+		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
+		
+		private int _Id;
+		
+		private string _EventId;
+		
+		private int _RessFerieId;
+		
+		private int _ResourceId;
+		
+		private System.DateTime _DayDate;
+
+		public AbsenceExternalLink()
+		{
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_Id", AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]
+		public int Id
+		{
+			get
+			{
+				return this._Id;
+			}
+			set
+			{
+				if ((this._Id != value))
+				{
+					this.SendPropertyChanging();
+					this._Id = value;
+					this.SendPropertyChanged("Id");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_EventId", DbType="NVarChar(255) NOT NULL", CanBeNull=false)]
+		public string EventId
+		{
+			get
+			{
+				return this._EventId;
+			}
+			set
+			{
+				if ((this._EventId != value))
+				{
+					this.SendPropertyChanging();
+					this._EventId = value;
+					this.SendPropertyChanged("EventId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_RessFerieId", DbType="Int NOT NULL")]
+		public int RessFerieId
+		{
+			get
+			{
+				return this._RessFerieId;
+			}
+			set
+			{
+				if ((this._RessFerieId != value))
+				{
+					this.SendPropertyChanging();
+					this._RessFerieId = value;
+					this.SendPropertyChanged("RessFerieId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceId", DbType="Int NOT NULL")]
+		public int ResourceId
+		{
+			get
+			{
+				return this._ResourceId;
+			}
+			set
+			{
+				if ((this._ResourceId != value))
+				{
+					this.SendPropertyChanging();
+					this._ResourceId = value;
+					this.SendPropertyChanged("ResourceId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_DayDate", DbType="DateTime NOT NULL")]
+		public System.DateTime DayDate
+		{
+			get
+			{
+				return this._DayDate;
+			}
+			set
+			{
+				if ((this._DayDate != value))
+				{
+					this.SendPropertyChanging();
+					this._DayDate = value;
+					this.SendPropertyChanged("DayDate");
+				}
+			}
+		}
+		
+		public event PropertyChangingEventHandler PropertyChanging;
+		
+		public event PropertyChangedEventHandler PropertyChanged;
+		
+		protected virtual void SendPropertyChanging()
+		{
+			if ((this.PropertyChanging != null))
+			{
+				this.PropertyChanging(this, emptyChangingEventArgs);
+			}
+		}
+		
+		protected virtual void SendPropertyChanged(String propertyName)
+		{
+			if ((this.PropertyChanged != null))
+			{
+				this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
+	}
+
+	/// <summary>
+	/// Links a resource activity of a resource to an event id in an outside calendar.
+	/// </summary>
+	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.ResourceActivityExternalLink")]
+	public class ResourceActivityExternalLink : INotifyPropertyChanging, INotifyPropertyChanged
+	{
+		
+		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
+		
+		private int _Id;
+		
+		private string _EventId;
+		
+		private int _RessourceActivityId;
+		
+		private int _ResourceId;
+
+		public ResourceActivityExternalLink()
+		{
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_Id", AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]
+		public int Id
+		{
+			get
+			{
+				return this._Id;
+			}
+			set
+			{
+				if ((this._Id != value))
+				{
+					this.SendPropertyChanging();
+					this._Id = value;
+					this.SendPropertyChanged("Id");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_EventId", DbType="NVarChar(255) NOT NULL", CanBeNull=false)]
+		public string EventId
+		{
+			get
+			{
+				return this._EventId;
+			}
+			set
+			{
+				if ((this._EventId != value))
+				{
+					this.SendPropertyChanging();
+					this._EventId = value;
+					this.SendPropertyChanged("EventId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_RessourceActivityId", DbType="Int NOT NULL")]
+		public int RessourceActivityId
+		{
+			get
+			{
+				return this._RessourceActivityId;
+			}
+			set
+			{
+				if ((this._RessourceActivityId != value))
+				{
+					this.SendPropertyChanging();
+					this._RessourceActivityId = value;
+					this.SendPropertyChanged("RessourceActivityId");
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceId", DbType="Int NOT NULL")]
+		public int ResourceId
+		{
+			get
+			{
+				return this._ResourceId;
+			}
+			set
+			{
+				if ((this._ResourceId != value))
+				{
+					this.SendPropertyChanging();
+					this._ResourceId = value;
+					this.SendPropertyChanged("ResourceId");
+				}
+			}
+		}
+		
+		public event PropertyChangingEventHandler PropertyChanging;
+		
+		public event PropertyChangedEventHandler PropertyChanged;
+		
+		protected virtual void SendPropertyChanging()
+		{
+			if ((this.PropertyChanging != null))
+			{
+				this.PropertyChanging(this, emptyChangingEventArgs);
+			}
+		}
+		
+		protected virtual void SendPropertyChanged(String propertyName)
+		{
+			if ((this.PropertyChanged != null))
+			{
+				this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
+	}
 }
 #pragma warning restore 1591

@@ -325,6 +325,8 @@ namespace CalendarSync
 		
 		private int _CalendarImportFailedLoginAttemptCount;
 		
+		private string _ContactSyncKey;
+		
 		/// <summary>
 		/// Holds the one-to-one link to the Emp row that shares this resource's key; it is loaded
 		/// or assigned through the Emp property.
@@ -367,6 +369,8 @@ namespace CalendarSync
     partial void OnCalendarImportTimeZoneOffsetChanged();
     partial void OnCalendarImportFailedLoginAttemptCountChanging(int value);
     partial void OnCalendarImportFailedLoginAttemptCountChanged();
+    partial void OnContactSyncKeyChanging(string value);
+    partial void OnContactSyncKeyChanged();
     #endregion
 		
 		public Ress()
@@ -735,6 +739,30 @@ namespace CalendarSync
 		}
 		
 		/// <summary>
+		/// The Exchange sync state of the resource's contacts folder, kept between contact sync
+		/// runs; null or empty starts a full sync.
+		/// </summary>
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ContactSyncKey", DbType="NVarChar(MAX)", UpdateCheck=UpdateCheck.Never)]
+		public string ContactSyncKey
+		{
+			get
+			{
+				return this._ContactSyncKey;
+			}
+			set
+			{
+				if ((this._ContactSyncKey != value))
+				{
+					this.OnContactSyncKeyChanging(value);
+					this.SendPropertyChanging();
+					this._ContactSyncKey = value;
+					this.SendPropertyChanged("ContactSyncKey");
+					this.OnContactSyncKeyChanged();
+				}
+			}
+		}
+		
+		/// <summary>
 		/// One-to-one association joining RessID to EmpId; IsForeignKey=false marks this side as
 		/// not the foreign-key member of the link.
 		/// </summary>
@@ -934,6 +962,14 @@ namespace CalendarSync
             }
         }
 
+        public System.Data.Linq.Table<CalenderSyncResourceContactList> CalenderSyncResourceContactLists
+        {
+            get
+            {
+                return this.GetTable<CalenderSyncResourceContactList>();
+            }
+        }
+
         /// <summary>
         /// Scalar function call: LINQ to SQL reads this method's attributes through
         /// GetCurrentMethod, so the method name, parameter types and attributes must stay in step
@@ -958,6 +994,16 @@ namespace CalendarSync
         {
             return ((string)(this.ExecuteMethodCall(this, ((MethodInfo)(MethodInfo.GetCurrentMethod()))
                         , vcString).ReturnValue));
+        }
+
+        /// <summary>
+        /// Table-valued function: the resources whose contacts the user's contact list holds.
+        /// </summary>
+        [global::System.Data.Linq.Mapping.FunctionAttribute(Name = "dbo.GetUserResourceContactList", IsComposable = true)]
+        public System.Linq.IQueryable<GetUserResourceContactListResult> GetUserResourceContactList([global::System.Data.Linq.Mapping.ParameterAttribute(Name = "UID", DbType = "Int")] System.Nullable<int> uID
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "RessId", DbType = "Int")] System.Nullable<int> ressId)
+        {
+            return this.CreateMethodCallQuery<GetUserResourceContactListResult>(this, ((MethodInfo)(MethodInfo.GetCurrentMethod())), uID, ressId);
         }
 
         /// <summary>
@@ -1008,5 +1054,349 @@ namespace CalendarSync
             convComId = ((System.Nullable<int>)(result.GetParameterValue(13)));
             return ((int)(result.ReturnValue));
         }
+
+        /// <summary>
+        /// ConversationsAdd with the start and end of an appointment that the conversation is
+        /// about; output values are read back as in the overload above.
+        /// </summary>
+        [global::System.Data.Linq.Mapping.FunctionAttribute(Name = "dbo.ConversationsAdd")]
+        public int ConversationsAdd([global::System.Data.Linq.Mapping.ParameterAttribute(Name = "UID", DbType = "Int")] System.Nullable<int> uID
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "Comment", DbType = "NVarChar(MAX)")] string comment
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "RefType", DbType = "Int")] ref System.Nullable<int> refType
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "RefId", DbType = "Int")] ref System.Nullable<int> refId
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "GroupId", DbType = "Int")] ref System.Nullable<int> groupId
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "ConversationId", DbType = "Int")] ref System.Nullable<int> conversationId
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "IsPrivate", DbType = "Bit")] System.Nullable<bool> isPrivate
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "IsDraft", DbType = "Bit")] System.Nullable<bool> isDraft
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "ResourceList", DbType = "NVarChar(MAX)")] string resourceList
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "IsAutoInserted", DbType = "Bit")] System.Nullable<bool> isAutoInserted
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "CodeComment", DbType = "NVarChar(128)")] string codeComment
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "Add2ConversationIfExists", DbType = "Bit")] System.Nullable<bool> add2ConversationIfExists
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "AuthorShowInInbox", DbType = "Bit")] System.Nullable<bool> authorShowInInbox
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "ConvComId", DbType = "Int")] ref System.Nullable<int> convComId
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "AppointmentStart", DbType = "DateTime")] System.Nullable<System.DateTime> appointmentStart
+            , [global::System.Data.Linq.Mapping.ParameterAttribute(Name = "AppointmentEnd", DbType = "DateTime")] System.Nullable<System.DateTime> appointmentEnd)
+        {
+            IExecuteResult result = this.ExecuteMethodCall(this, ((MethodInfo)(MethodInfo.GetCurrentMethod()))
+                , uID, comment, refType, refId, groupId, conversationId, isPrivate, isDraft, resourceList, isAutoInserted, codeComment, add2ConversationIfExists, authorShowInInbox, convComId, appointmentStart, appointmentEnd);
+            refType = ((System.Nullable<int>)(result.GetParameterValue(2)));
+            refId = ((System.Nullable<int>)(result.GetParameterValue(3)));
+            groupId = ((System.Nullable<int>)(result.GetParameterValue(4)));
+            conversationId = ((System.Nullable<int>)(result.GetParameterValue(5)));
+            convComId = ((System.Nullable<int>)(result.GetParameterValue(13)));
+            return ((int)(result.ReturnValue));
+        }
     }
+	
+	/// <summary>
+	/// One row a resource: the contact details that contact sync writes to a user's Exchange
+	/// contacts. Read only; it has no key, so rows are not tracked for changes.
+	/// </summary>
+	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.CalenderSyncResourceContactList")]
+	public partial class CalenderSyncResourceContactList
+	{
+		
+		private int _ResourceId;
+		
+		private string _ResourceName;
+		
+		private string _PostTitle;
+		
+		private string _CompanyName;
+		
+		private string _Email;
+		
+		private string _Telephone1;
+		
+		private string _Telephone2;
+		
+		private string _MobilePhone;
+		
+		private string _CompanyTelephone;
+		
+		private string _CompanyAddressLine1;
+		
+		private string _CompanyPostCode;
+		
+		private string _CompanyCountry;
+		
+		private string _WebAddress;
+		
+		private System.Nullable<System.DateTime> _ResourceLastUpdated;
+		
+		private int _ResourceTypeId;
+		
+		public CalenderSyncResourceContactList()
+		{
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceId", DbType="Int NOT NULL")]
+		public int ResourceId
+		{
+			get
+			{
+				return this._ResourceId;
+			}
+			set
+			{
+				if ((this._ResourceId != value))
+				{
+					this._ResourceId = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceName", DbType="NVarChar(255)")]
+		public string ResourceName
+		{
+			get
+			{
+				return this._ResourceName;
+			}
+			set
+			{
+				if ((this._ResourceName != value))
+				{
+					this._ResourceName = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_PostTitle", DbType="NVarChar(255)")]
+		public string PostTitle
+		{
+			get
+			{
+				return this._PostTitle;
+			}
+			set
+			{
+				if ((this._PostTitle != value))
+				{
+					this._PostTitle = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_CompanyName", DbType="NVarChar(255)")]
+		public string CompanyName
+		{
+			get
+			{
+				return this._CompanyName;
+			}
+			set
+			{
+				if ((this._CompanyName != value))
+				{
+					this._CompanyName = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_Email", DbType="NVarChar(255)")]
+		public string Email
+		{
+			get
+			{
+				return this._Email;
+			}
+			set
+			{
+				if ((this._Email != value))
+				{
+					this._Email = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_Telephone1", DbType="NVarChar(50)")]
+		public string Telephone1
+		{
+			get
+			{
+				return this._Telephone1;
+			}
+			set
+			{
+				if ((this._Telephone1 != value))
+				{
+					this._Telephone1 = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_Telephone2", DbType="NVarChar(50)")]
+		public string Telephone2
+		{
+			get
+			{
+				return this._Telephone2;
+			}
+			set
+			{
+				if ((this._Telephone2 != value))
+				{
+					this._Telephone2 = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_MobilePhone", DbType="NVarChar(50)")]
+		public string MobilePhone
+		{
+			get
+			{
+				return this._MobilePhone;
+			}
+			set
+			{
+				if ((this._MobilePhone != value))
+				{
+					this._MobilePhone = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_CompanyTelephone", DbType="NVarChar(50)")]
+		public string CompanyTelephone
+		{
+			get
+			{
+				return this._CompanyTelephone;
+			}
+			set
+			{
+				if ((this._CompanyTelephone != value))
+				{
+					this._CompanyTelephone = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_CompanyAddressLine1", DbType="NVarChar(255)")]
+		public string CompanyAddressLine1
+		{
+			get
+			{
+				return this._CompanyAddressLine1;
+			}
+			set
+			{
+				if ((this._CompanyAddressLine1 != value))
+				{
+					this._CompanyAddressLine1 = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_CompanyPostCode", DbType="NVarChar(50)")]
+		public string CompanyPostCode
+		{
+			get
+			{
+				return this._CompanyPostCode;
+			}
+			set
+			{
+				if ((this._CompanyPostCode != value))
+				{
+					this._CompanyPostCode = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_CompanyCountry", DbType="NVarChar(255)")]
+		public string CompanyCountry
+		{
+			get
+			{
+				return this._CompanyCountry;
+			}
+			set
+			{
+				if ((this._CompanyCountry != value))
+				{
+					this._CompanyCountry = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_WebAddress", DbType="NVarChar(255)")]
+		public string WebAddress
+		{
+			get
+			{
+				return this._WebAddress;
+			}
+			set
+			{
+				if ((this._WebAddress != value))
+				{
+					this._WebAddress = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceLastUpdated", DbType="DateTime")]
+		public System.Nullable<System.DateTime> ResourceLastUpdated
+		{
+			get
+			{
+				return this._ResourceLastUpdated;
+			}
+			set
+			{
+				if ((this._ResourceLastUpdated != value))
+				{
+					this._ResourceLastUpdated = value;
+				}
+			}
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceTypeId", DbType="Int NOT NULL")]
+		public int ResourceTypeId
+		{
+			get
+			{
+				return this._ResourceTypeId;
+			}
+			set
+			{
+				if ((this._ResourceTypeId != value))
+				{
+					this._ResourceTypeId = value;
+				}
+			}
+		}
+	}
+	
+	/// <summary>
+	/// A row of the function GetUserResourceContactList.
+	/// </summary>
+	public partial class GetUserResourceContactListResult
+	{
+		
+		private int _ResourceId;
+		
+		public GetUserResourceContactListResult()
+		{
+		}
+		
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_ResourceId", DbType="Int NOT NULL")]
+		public int ResourceId
+		{
+			get
+			{
+				return this._ResourceId;
+			}
+			set
+			{
+				if ((this._ResourceId != value))
+				{
+					this._ResourceId = value;
+				}
+			}
+		}
+	}
 }

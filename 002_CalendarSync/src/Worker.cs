@@ -93,6 +93,20 @@ namespace CalendarSync
             }
         }
 
+        /// <summary>
+        /// Removes the resource's imported external rows once the stored procedure has read them,
+        /// so that only FennoRel's own rows, the work for the external calendar, are left.
+        /// </summary>
+        private void CleanData2()
+        {
+            using (FennoRelDataContext context = new FennoRelDataContext(ConnectionString))
+            {
+                var imported = context.CalendarImports.Where(x => x.ResourceId == Ress.RessID && !x.IsFennoRel);
+                context.CalendarImports.DeleteAllOnSubmit(imported);
+                context.SubmitChanges();
+            }
+        }
+
         private void RunSp()
         {
             using (FennoRelDataContext context = new FennoRelDataContext(ConnectionString))

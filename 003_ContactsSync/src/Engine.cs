@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using log4net;
-using Independentsoft.Exchange.Service;
+using CalendarSync;
 using System.Net;
 using ContactsSync.Helper;
 using ContactsSync.Provider;

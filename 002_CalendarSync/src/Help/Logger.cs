@@ -36,7 +36,7 @@ namespace CalendarSync.Help
 
         #endregion
 
-        public static void Log(string msg, Exception ex)
+        public static void Log(string msg, Exception ex = null)
         {
             using (var conn = new DataClassesDataContext(ConnectionString))
             {

@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using Independentsoft.Exchange;
 
 using Convert = System.Convert;
-using Independentsoft.Exchange.Service;
 using ContactsSync.Provider;
 
 namespace ContactsSync.Helper

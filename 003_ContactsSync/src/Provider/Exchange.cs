@@ -5,6 +5,7 @@ using System.Net;
 using Independentsoft.Exchange;
 using System.Diagnostics;
 using ContactsSync.Helper;
+using CalendarSync;
 
 namespace ContactsSync.Provider
 {
