@@ -30,7 +30,7 @@ namespace FennoRel
             var envVars = Environment.GetEnvironmentVariables();
             foreach (DictionaryEntry item2 in envVars)
             {
-                item = Regex.Replace(item, "%" + item2.Key.ToString().ToLower() + "%", item2.Value.ToString());
+                item = Regex.Replace(item, "%" + item2.Key.ToString().ToLower() + "%", item2.Value.ToString(), RegexOptions.IgnoreCase);
             }
 
             return item;

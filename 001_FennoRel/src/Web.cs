@@ -32,8 +32,9 @@ namespace FennoRel
             try
             {
                 string url = string.Format("http://www.update.example/{0}/frontend_version.txt", buildNo);
-                StreamReader stream = new StreamReader(new WebClient().OpenRead(url));
-                return Convert.ToInt32(stream.ReadLine().Split('.')[1]);
+                using (var wc = new WebClient())
+                using (StreamReader stream = new StreamReader(wc.OpenRead(url)))
+                    return Convert.ToInt32(stream.ReadLine().Split('.')[1]);
             }
             catch
             {
