@@ -70,6 +70,7 @@ namespace FennoRel
                     catch
                     {
                         conn.Close();
+                        throw;
                     }
                 }
             }

@@ -33,26 +33,30 @@ namespace FennoRel
 
         public static void Mapdrive(string localname, string remotePath)
         {
-            var procces = new Process();
-            procces.StartInfo.FileName = "net";
-            procces.StartInfo.UseShellExecute = true;
-            procces.StartInfo.CreateNoWindow = true;
-            procces.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            procces.StartInfo.Arguments = "use \"" + localname + "\" \"" + remotePath + "\"";
-            procces.Start();
-            procces.WaitForExit();
+            using (var procces = new Process())
+            {
+                procces.StartInfo.FileName = "net";
+                procces.StartInfo.UseShellExecute = true;
+                procces.StartInfo.CreateNoWindow = true;
+                procces.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                procces.StartInfo.Arguments = "use \"" + localname + "\" \"" + remotePath + "\"";
+                procces.Start();
+                procces.WaitForExit();
+            }
         }
 
         public static void DeleteDrive(string localname)
         {
-            Process procces = new Process();
-            procces.StartInfo.FileName = "net";
-            procces.StartInfo.UseShellExecute = true;
-            procces.StartInfo.CreateNoWindow = true;
-            procces.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            procces.StartInfo.Arguments = "use \"" + localname + "\" /delete";
-            procces.Start();
-            procces.WaitForExit();
+            using (Process procces = new Process())
+            {
+                procces.StartInfo.FileName = "net";
+                procces.StartInfo.UseShellExecute = true;
+                procces.StartInfo.CreateNoWindow = true;
+                procces.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                procces.StartInfo.Arguments = "use \"" + localname + "\" /delete";
+                procces.Start();
+                procces.WaitForExit();
+            }
         }
     }
 }

@@ -326,17 +326,19 @@ namespace FennoRel.Access
 
         /// <summary>
         /// The link gets a name such as TEMP_123456_Orders, SELECT INTO creates and fills
-        /// localTableName from it, and then the link is deleted. The boolean from the SELECT INTO
-        /// is not inspected, so the link is removed either way.
+        /// localTableName from it, and then the link is deleted. The link is removed either way;
+        /// when the SELECT INTO fails, an exception naming the table follows.
         /// </summary>
         public void CopyTableToAccess(string fromSqlConnectionString, string remoteTableName, string localTableName)
         {
             string tempName = string.Format("TEMP_{0}_{1}", new Random().Next(), localTableName);
             LinkTable(fromSqlConnectionString, remoteTableName, tempName, false, false);
 
-            RunSqlCommandOnAccessDatabase(string.Format("SELECT * INTO {0} FROM {1}", localTableName, tempName));
+            bool copied = RunSqlCommandOnAccessDatabase(string.Format("SELECT * INTO [{0}] FROM [{1}]", localTableName, tempName));
 
             DeleteTable(tempName);
+            if (!copied)
+                throw new Exception(string.Format("Could not copy table: {0}", remoteTableName));
         }
 
         /// <summary>

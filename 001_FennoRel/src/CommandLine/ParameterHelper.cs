@@ -60,7 +60,7 @@ namespace FennoRel.CommandLine
 
             // Element 0 is the executable, hence skip+1. Arguments alternate as /name value, so
             // /Server db1 sets Server to db1. Right after a /name, the next argument is always
-            // taken as the value, even when it starts with /.
+            // taken as the value, even when it starts with /. A value without a /name before it is skipped.
             for (int i = skip+1; i < args.Length; i++)
             {
                 if (args[i].StartsWith("/") && !readAlias)
@@ -68,7 +68,7 @@ namespace FennoRel.CommandLine
                     prameterName = args[i].Remove(0, 1);
                     readAlias = true;
                 }
-                else
+                else if (readAlias)
                 {
                     SetParamterValue(prameterName, args[i]);
 

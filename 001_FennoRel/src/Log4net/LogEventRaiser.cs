@@ -13,7 +13,7 @@ namespace FennoRel.Log4net
 
         public Level LogLevel{ get; set; }
 
-        public int Interval { get; set; }
+        public int Interval { get { return (int)logTimer.Interval; } set { logTimer.Interval = value; } }
         #endregion
 
         #region Events
@@ -89,12 +89,11 @@ namespace FennoRel.Log4net
 
         void logTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            foreach(var item in appender.GetEvents())
+            foreach(var item in appender.PopAllEvents())
             {
                 if(item.Level.Value >= LogLevel.Value)
                     OnLogMessage(item);
             }
-            appender.Clear();
         }
     }
 }

@@ -243,15 +243,16 @@ namespace FennoRel.SQL
                     for (int i = 0; i < entrys.Count; i++)
                     {
                         var item = entrys.ElementAt(i);
+                        string suffix = entrys.Take(i).Any(x => x.Value == item.Value) ? "_" + i : string.Empty;
                         command.CommandText += string.Format(", MOVE @logicName{0} TO @logicFile{0}", i);
                         command.Parameters.AddWithValue(string.Format("logicName{0}", i), item.Key);
                         if (item.Value == "L")
                         {
-                            command.Parameters.AddWithValue(string.Format("logicFile{0}", i), Path.Combine(workDir, databaseName + "_log.ldf"));
+                            command.Parameters.AddWithValue(string.Format("logicFile{0}", i), Path.Combine(workDir, databaseName + suffix + "_log.ldf"));
                         }
                         else
                         {
-                            command.Parameters.AddWithValue(string.Format("logicFile{0}", i), Path.Combine(workDir, databaseName + ".mdf"));
+                            command.Parameters.AddWithValue(string.Format("logicFile{0}", i), Path.Combine(workDir, databaseName + suffix + ".mdf"));
                         }
                     }
                     command.ExecuteNonQuery();

@@ -10,7 +10,7 @@ namespace FennoRel.Update
         private static readonly ILog log = LogManager.GetLogger(typeof(FennoRelV9PackageWrapper));
 
         private const string DefaultZipName = "fennorelv9.zip";
-        private const string DefaultURL = "http://update.example/{0}{1:00}{2:000}/fennorelv9_{3}.zip";
+        private const string DefaultURL = "https://update.example/{0}{1:00}{2:000}/fennorelv9_{3}.zip";
 
         private string zipFileName;
 

@@ -12,7 +12,7 @@ namespace FennoRel.Update
 {
     public class FrontendWrapper : IDisposable
     {
-        const string DefaultURL = "http://update.vendor.example/{0}/fennorelmde.c";
+        const string DefaultURL = "https://update.vendor.example/{0}/fennorelmde.c";
         const string DefaultZipName = @"fennorelmde.c";
 
         const string DefaultFileName = "fennorel.mde";

@@ -809,9 +809,9 @@ DROP PROCEDURE utl_renamedb");
 
 						log.Info("Getting Silverlight");
 
-						var major = int.Parse(OldBuildNo.ToString().Substring(0, 1));
-						var minor = int.Parse(OldBuildNo.ToString().Substring(1, 2));
-						var build = int.Parse(OldBuildNo.ToString().Substring(3, 3));
+						var major = int.Parse(OldBuildNo.ToString("D6").Substring(0, 1));
+						var minor = int.Parse(OldBuildNo.ToString("D6").Substring(1, 2));
+						var build = int.Parse(OldBuildNo.ToString("D6").Substring(3, 3));
 						var revision = ToRelease.BuildPatch;
 
 						Version version = new Version(major, minor, build, revision);
@@ -864,9 +864,9 @@ DROP PROCEDURE utl_renamedb");
 						log.Info("Updating V9");
 				   
 						 log.Info("Downloading V9");
-						var major = int.Parse(OldBuildNo.ToString().Substring(0, 1));
-						var minor = int.Parse(OldBuildNo.ToString().Substring(1, 2));
-						var build = int.Parse(OldBuildNo.ToString().Substring(3, 3));
+						var major = int.Parse(OldBuildNo.ToString("D6").Substring(0, 1));
+						var minor = int.Parse(OldBuildNo.ToString("D6").Substring(1, 2));
+						var build = int.Parse(OldBuildNo.ToString("D6").Substring(3, 3));
 						var revision = ToRelease.BuildPatch;
 
 						Version version = new Version(major, minor, build, revision);
@@ -957,9 +957,9 @@ DROP PROCEDURE utl_renamedb");
 						log.Info("Reporting update to FennoRel Software");
 						System.ServiceModel.BasicHttpBinding binding = new System.ServiceModel.BasicHttpBinding(System.ServiceModel.BasicHttpSecurityMode.Transport);
 						FennoRel.VersionReporting.VersionReportingClient vrClient = new FennoRel.VersionReporting.VersionReportingClient(binding, new System.ServiceModel.EndpointAddress("https://reporting.vendor.example/VersionReporting.svc"));
-						var major = int.Parse(OldBuildNo.ToString().Substring(0, 1));
-						var minor = int.Parse(OldBuildNo.ToString().Substring(1, 2));
-						var build = int.Parse(OldBuildNo.ToString().Substring(3, 3));
+						var major = int.Parse(OldBuildNo.ToString("D6").Substring(0, 1));
+						var minor = int.Parse(OldBuildNo.ToString("D6").Substring(1, 2));
+						var build = int.Parse(OldBuildNo.ToString("D6").Substring(3, 3));
 						var revision = ToRelease.BuildPatch;
 						try
 						{

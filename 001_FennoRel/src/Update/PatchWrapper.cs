@@ -13,7 +13,7 @@ namespace FennoRel.Update
 {
     public class PatchWrapper 
     {
-        const string DefaultURL = "http://update.vendor.example/{0}/Patch_{1}.c";
+        const string DefaultURL = "https://update.vendor.example/{0}/Patch_{1}.c";
         const string DefaultZipName = @"Patch.c";
 
         const string DefaultFileName = "Patch.wb";

@@ -16,8 +16,8 @@ namespace FennoRel.Update
 {
     public class SilverlightWrapper
     {
-        const string DefaultURL = "http://update.vendor.example/{0}/silverlight.zip";
-        const string DefaultURLWithPatch = "http://update.vendor.example/{0}{1:00}{2:000}/silverlight_{3}.zip";
+        const string DefaultURL = "https://update.vendor.example/{0}/silverlight.zip";
+        const string DefaultURLWithPatch = "https://update.vendor.example/{0}{1:00}{2:000}/silverlight_{3}.zip";
         const string DefaultZipName = @"silverlight.zip";
 
         public string FolderName { get; set; }
@@ -32,7 +32,7 @@ namespace FennoRel.Update
         public SilverlightWrapper(Version version, string cacheFolder)
             : this(new Uri(string.Format(DefaultURLWithPatch, version.Major, version.Minor, version.Build, version.ToString())), 
                         cacheFolder, 
-                        string.Format("silverlight_{0}.zip", version.Revision))
+                        string.Format("silverlight_{0}.zip", version))
         { }
 
         public SilverlightWrapper(Uri url, string cacheFolder = null, string silverlightZipName = null)

@@ -9,7 +9,7 @@ namespace FennoRel.Update
 {
     public class StaticDataWrapper
     {
-        const string DefaultURL = "http://update.vendor.example/{0}/StaticData_{1}.c";
+        const string DefaultURL = "https://update.vendor.example/{0}/StaticData_{1}.c";
         const string DefaultZipName = @"StaticData.c";
 
         const string DefaultFileName = "StaticData.wb";

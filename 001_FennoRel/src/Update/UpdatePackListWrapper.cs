@@ -10,7 +10,7 @@ namespace FennoRel.Update
 {
     public class UpdatePackListWrapper : IDisposable
     {
-        const string UpdatePackURL = @"http://update.vendor.example/packlist.zip";
+        const string UpdatePackURL = @"https://update.vendor.example/packlist.zip";
         const string UpdatePackZipName = @"packlist.zip";
         const string UpdatePackFileName = "packlist.wb";
 
@@ -100,7 +100,8 @@ namespace FennoRel.Update
                 System.IO.Path.GetTempPath(),
                 UpdatePackZipName);
 
-            Web.DownloadFile(url.AbsoluteUri, TempFile);
+            if (!Web.DownloadFile(url.AbsoluteUri, TempFile))
+                throw new Exception(string.Format("Could not download file from: {0}", url.AbsoluteUri));
 
             //UnZip file
             this.UpdatePackListFilePath(TempFile);

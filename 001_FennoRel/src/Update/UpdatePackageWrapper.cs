@@ -11,7 +11,7 @@ namespace FennoRel.Update
 {
     public class UpdatePackageWrapper
     {
-        const string DefaultURL = "http://update.vendor.example/{0}/UpdatePackage_{1}.c";
+        const string DefaultURL = "https://update.vendor.example/{0}/UpdatePackage_{1}.c";
         const string DefaultZipName = @"UpdatePackage.c";
 
         const string DefaultFileName = "UpdatePackage.wb";

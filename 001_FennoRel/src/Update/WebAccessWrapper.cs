@@ -30,7 +30,7 @@ namespace FennoRel.Update
 
 
         private static readonly ILog log = LogManager.GetLogger(typeof(WebAccessWrapper));
-        private const string DefaultURL = "http://update.example/{0}/webaccess.zip";
+        private const string DefaultURL = "https://update.example/{0}/webaccess.zip";
         private const string DefaultZipName = "webaccess.zip";
         public string FolderName { get; set; }
 

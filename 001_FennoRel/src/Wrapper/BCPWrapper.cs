@@ -39,30 +39,30 @@ namespace FennoRel.Wrapper
 
         protected void RunApplication(string program, string arguments)
         {
-            Process bcp = new Process();
-            bcp.StartInfo.Arguments = arguments;
-            bcp.StartInfo.FileName = program;
-            bcp.StartInfo.RedirectStandardError = true;
-            bcp.StartInfo.RedirectStandardOutput = true;
-            bcp.StartInfo.CreateNoWindow = true;
-            bcp.StartInfo.UseShellExecute = false;
-            bcp.Start();
-            while (!bcp.HasExited)
+            using (Process bcp = new Process())
             {
-                if (!bcp.StandardOutput.EndOfStream)
+                bcp.StartInfo.Arguments = arguments;
+                bcp.StartInfo.FileName = program;
+                bcp.StartInfo.RedirectStandardError = true;
+                bcp.StartInfo.RedirectStandardOutput = true;
+                bcp.StartInfo.CreateNoWindow = true;
+                bcp.StartInfo.UseShellExecute = false;
+                bcp.Start();
+                // Standard error is read alongside, so that neither pipe can fill up while the other is read to its end.
+                var standardError = bcp.StandardError.ReadToEndAsync();
+                while (!bcp.HasExited)
                 {
-                    ProcessOutput(bcp.StandardOutput.ReadToEnd());
+                    if (!bcp.StandardOutput.EndOfStream)
+                    {
+                        ProcessOutput(bcp.StandardOutput.ReadToEnd());
+                    }
                 }
-                if (!bcp.StandardError.EndOfStream)
+                ProcessOutput(bcp.StandardOutput.ReadToEnd());
+                ProcessOutput(standardError.Result);
+                if (bcp.ExitCode > 0)
                 {
-                    ProcessOutput(bcp.StandardError.ReadToEnd());
+                    throw new Exception("Error while running BCP");
                 }
-            }
-            ProcessOutput(bcp.StandardOutput.ReadToEnd());
-            ProcessOutput(bcp.StandardError.ReadToEnd());
-            if (bcp.ExitCode > 0)
-            {
-                throw new Exception("Error while running BCP");
             }
         }
 

@@ -63,6 +63,24 @@ namespace Backend.Tests.FennoRel
         }
 
         [Fact]
+        public void Import_FinishesWhenBcpWritesMuchToStandardError()
+        {
+            using (var folder = new TempFolder())
+            {
+                string script = folder.WriteFile("bcp.sh", "#!/bin/sh\necho 'Starting copy...'\nhead -c 300000 /dev/zero | tr '\\0' 'x' >&2\n");
+                Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+                var bcp = new BCPWrapper(script)
+                {
+                    ConnectionString = new SqlConnectionStringBuilder("Data Source=sql01;Initial Catalog=FennoRel;Integrated Security=True")
+                };
+
+                var import = System.Threading.Tasks.Task.Run(() => bcp.Import("Orders", folder.Combine("orders.dat")));
+
+                Assert.True(import.Wait(TimeSpan.FromSeconds(30)), "bcp import did not finish");
+            }
+        }
+
+        [Fact]
         public void Import_FailsWhenBcpExitsWithError()
         {
             var bcp = new BCPWrapper("/bin/false")

@@ -195,13 +195,96 @@ namespace Backend.Tests.FennoRel
                 {
                     var error = Assert.Throws<Exception>(() => new FennoRelV9PackageWrapper(new Version(9, 5, 12, 7), folder.Combine("cache")));
 
-                    Assert.Equal("Could not download file from: http://update.example/905012/fennorelv9_7.zip", error.Message);
+                    Assert.Equal("Could not download file from: https://update.example/905012/fennorelv9_7.zip", error.Message);
                     Assert.True(Directory.Exists(folder.Combine("cache")));
                 }
                 finally
                 {
                     WebRequest.DefaultWebProxy = saved;
                 }
+            }
+        }
+    }
+
+    [Collection("LocalHttp")]
+    public class UpdateDownloadTests
+    {
+        /// <summary>
+        /// Runs the action with a local server as the proxy that answers every request with 404, and
+        /// returns what the server was asked.
+        /// </summary>
+        private static List<HttpRequestRecord> ThroughRefusingProxy(Action action)
+        {
+            using (var server = new LocalHttpServer(r => new HttpReply { Status = 404 }))
+            {
+                IWebProxy saved = WebRequest.DefaultWebProxy;
+                WebRequest.DefaultWebProxy = new WebProxy(server.Url);
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = saved;
+                }
+                return server.Requests;
+            }
+        }
+
+        [Theory]
+        [InlineData("patch", "update.vendor.example:443")]
+        [InlineData("staticdata", "update.vendor.example:443")]
+        [InlineData("updatepackage", "update.vendor.example:443")]
+        [InlineData("packlist", "update.vendor.example:443")]
+        [InlineData("frontend", "update.vendor.example:443")]
+        [InlineData("silverlight", "update.vendor.example:443")]
+        [InlineData("webaccess", "update.example:443")]
+        [InlineData("v9", "update.example:443")]
+        public void Packages_AreDownloadedOverHttps(string package, string host)
+        {
+            var open = new Dictionary<string, Action>
+            {
+                { "patch", () => new PatchWrapper(900, 1) },
+                { "staticdata", () => new StaticDataWrapper(900, 1) },
+                { "updatepackage", () => new UpdatePackageWrapper(900, 1) },
+                { "packlist", () => new UpdatePackListWrapper() },
+                { "frontend", () => new FrontendWrapper(7044) },
+                { "silverlight", () => new SilverlightWrapper(900) },
+                { "webaccess", () => new WebAccessWrapper(7044) },
+                { "v9", () => new FennoRelV9PackageWrapper(new Version(9, 5, 12, 7)) }
+            };
+
+            var requests = ThroughRefusingProxy(() => Assert.ThrowsAny<Exception>(open[package]));
+
+            Assert.Equal("CONNECT", requests[0].Method);
+            Assert.Equal(host, requests[0].Target);
+        }
+
+        [Fact]
+        public void SilverlightWrapper_DoesNotTakeCachedZipOfAnotherVersionWithTheSameRevision()
+        {
+            using (var cache = new TempFolder())
+            {
+                cache.WriteZip("silverlight_1.zip", "web.config", "<configuration />");
+                cache.WriteZip("silverlight_8.2.68.1.zip", "web.config", "<configuration />");
+
+                Exception error = null;
+                ThroughRefusingProxy(() => error = Assert.Throws<Exception>(() => new SilverlightWrapper(new Version(8, 2, 69, 1), cache.Path)));
+
+                Assert.Equal("Could not download file from: https://update.vendor.example/802069/silverlight_8.2.69.1.zip", error.Message);
+            }
+        }
+
+        [Fact]
+        public void UpdatePackListWrapper_FailsWhenPackListCannotBeDownloaded()
+        {
+            using (var server = new LocalHttpServer(r => new HttpReply { Status = 404 }))
+            {
+                var url = new Uri(server.Url + "packlist.zip");
+
+                var error = Assert.Throws<Exception>(() => new UpdatePackListWrapper(url));
+
+                Assert.Equal("Could not download file from: " + url.AbsoluteUri, error.Message);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace FennoRel.SQL.DatabaseScan {
                                                 INNER JOIN sys.index_columns AS indcol ON ind.[object_id] = indcol.[object_id] AND ind.index_id = indcol.index_id
                                                 INNER JOIN sys.COLUMNS AS col ON col.column_id = indcol.column_id AND col.[object_id] = indcol.[object_id]
                                                 INNER JOIN sys.objects AS obj ON obj.[object_id] = ind.[object_id]
-                                                WHERE is_unique = 0 AND is_primary_key = 0 AND obj.is_ms_shipped = 0 AND obj.[type] = 'U'";
+                                                WHERE is_unique = 0 AND is_primary_key = 0 AND ind.[type] = 2 AND obj.is_ms_shipped = 0 AND obj.[type] = 'U'";
 
         private const String SQLDefault = @"SELECT OBJECT_NAME(parent_object_id) AS TableName, 
                                             sys.columns.name AS ColumnName, 
@@ -600,6 +600,7 @@ namespace FennoRel.SQL.DatabaseScan {
                                 case "P":
                                 case "TF":
                                 case "FN":
+                                case "IF":
                                     lock(Functions) {
                                         dbObject = Functions.SingleOrDefault(x => x.Name.Equals(objName, StringComparison.InvariantCultureIgnoreCase));
                                         if(dbObject == null) {
@@ -610,7 +611,7 @@ namespace FennoRel.SQL.DatabaseScan {
                                     }
                                     break;
                                 default:
-                                    throw new NotImplementedException();
+                                    break;
                             }
                         }
 
@@ -661,6 +662,7 @@ namespace FennoRel.SQL.DatabaseScan {
                                     case "P":
                                     case "TF":
                                     case "FN":
+                                    case "IF":
                                         lock(Functions) {
                                             dbObject = Functions.SingleOrDefault(x => x.Name.Equals(objName, StringComparison.InvariantCultureIgnoreCase));
                                             if(dbObject == null) {
@@ -671,7 +673,7 @@ namespace FennoRel.SQL.DatabaseScan {
                                         }
                                         break;
                                     default:
-                                        throw new NotImplementedException();
+                                        break;
                                 }
                             }
 
@@ -718,6 +720,15 @@ namespace FennoRel.SQL.DatabaseScan {
                     }
                 }
 
+                if(depLevel.Count == 0) {
+                    log.Warn("Found circular dependencies");
+                    foreach(var item in sortRemaning) {
+                        log.WarnFormat("Circular dependacies: {0}", item.Name);
+                        item.DependencyLevel = depLvl;
+                        depLevel.Add(item);
+                    }
+                }
+
                 depLevel.ForEach(x => sortRemaning.Remove(x));
                 depLvl++;
             }
@@ -725,11 +736,11 @@ namespace FennoRel.SQL.DatabaseScan {
 
         public void OrderDependanciesForInlineFunctionsAndViews() {
             if(!hasLoadedDependancisForAllObjects) {
-                Views.AsParallel().ForAll(x => {
+                Views.ToArray().AsParallel().ForAll(x => {
                     LoadDependenciesForObject(x);
                 });
 
-                Functions.Where(x => x.Type.Equals("IF", StringComparison.InvariantCultureIgnoreCase)).AsParallel().ForAll(x => {
+                Functions.Where(x => x.Type.Equals("IF", StringComparison.InvariantCultureIgnoreCase)).ToArray().AsParallel().ForAll(x => {
                     LoadDependenciesForObject(x);
                 });
             }
