@@ -47,9 +47,14 @@ namespace ContactsSync
                     }
                     catch (WebException ex)
                     {
-                        if (ex.Message.Contains("(401) Unauthorized"))
+                        var response = ex.Response as HttpWebResponse;
+                        if (ex.Message.Contains("(401) Unauthorized") || (response != null && response.StatusCode == HttpStatusCode.Unauthorized))
                         {
                             LoginFailed(ress, conn);
+                        }
+                        else if (Log != null)
+                        {
+                            Log.Error("Contact sync failed for " + ress.CalendarImportUser, ex);
                         }
                     }
                     catch (Exception ex)

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Independentsoft.Exchange client library (Exchange Web Services) and the Exchange
  * server behind it; the "server" keeps each mailbox's items in memory (see ExchangeServer in
- * Service.cs). This file holds the items (appointments and contacts), their ids and the folder ids.
+ * Service.cs). This file holds the items (appointments, contacts and distribution lists), their ids
+ * and the folder ids.
  */
 using System;
 using System.Collections.Generic;
@@ -193,5 +194,12 @@ namespace Independentsoft.Exchange
         public string BusinessAddressCountry { get; set; }
 
         public string BusinessHomePage { get; set; }
+    }
+
+    /// <summary>
+    /// A distribution list; it is kept in a Contacts folder but is no contact.
+    /// </summary>
+    public class DistributionList : Item
+    {
     }
 }

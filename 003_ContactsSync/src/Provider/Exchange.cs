@@ -69,7 +69,7 @@ namespace ContactsSync.Provider
                             if (contact != null)
                                 usersExistingContacts[ress.RessID].Remove(contact);
                         }
-                        foreach (Contact item in syncResponse.UpdatedItems)
+                        foreach (Contact item in syncResponse.UpdatedItems.OfType<Contact>())
                             updatedItem.Add(item);
 
                         ress.ContactSyncKey = syncResponse.State;
@@ -225,8 +225,8 @@ namespace ContactsSync.Provider
                     properties2.Add(Util.wbRessIdProp);
                     properties2.Add(Util.wbLastUpdated);
 
-                    usersExistingContacts[ress.RessID].Remove(contact);
                     Item item = service.GetItem(contact.ItemId, properties2);
+                    usersExistingContacts[ress.RessID].Remove(contact);
                     usersExistingContacts[ress.RessID].Add(item);
 
                     Console.WriteLine("Updated: " + resource.ResourceName);
@@ -318,7 +318,7 @@ namespace ContactsSync.Provider
                     try
                     {
                         service.DeleteItem(ids);
-                    }catch(Exception) { }
+                    }catch(Exception) { alreadyLoadedContacts = false; }
                 }
                 
                 stp4.Stop();
@@ -327,7 +327,7 @@ namespace ContactsSync.Provider
 
                 //Update / Add dataset
                 stp2.Start();
-                var resourceContactList = context.CalenderSyncResourceContactLists.Where(x => resses.Contains(x.ResourceId)).ToList();
+                var resourceContactList = context.CalenderSyncResourceContactLists.Where(x => context.GetUserResourceContactList(resource.RessID, resource.RessID).Select(y => y.ResourceId).Contains(x.ResourceId)).ToList();
                 stp2.Stop();
                 var s22 = stp2.Elapsed.ToString() + " - Get DB data";
                 Console.WriteLine(s22);

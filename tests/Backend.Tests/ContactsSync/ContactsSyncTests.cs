@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Linq.Mapping;
 using System.Linq;
+using System.Net;
+using System.Reflection;
 using Backend.Tests.CalendarSync;
 using CalendarSync;
 using ContactsSync.Helper;
@@ -38,6 +41,35 @@ namespace Backend.Tests.ContactsSync
         {
             Assert.Equal(new DateTime(1900, 1, 1), new DateTime(1850, 6, 1).ToMinimumSQLServerDateTime());
             Assert.Equal(new DateTime(2026, 6, 1, 10, 0, 0), new DateTime(2026, 6, 1, 10, 0, 0).ToMinimumSQLServerDateTime());
+        }
+
+        [Fact]
+        public void ContactSyncSkipsAChangedDistributionListAndKeepsChangedContacts()
+        {
+            var service = new Service("https://exchange.example/ews/contacts-dl", new NetworkCredential("dl-user", "pw"));
+            ItemId listId = service.CreateItem(new DistributionList(), new StandardFolderId(StandardFolder.Contacts));
+            ItemId contactId = service.CreateItem(new Contact { DisplayName = "Ann" });
+            string state = service.SyncItems(StandardFolder.Contacts, null, null).State;
+            service.UpdateItem(listId, new PropertyCollection { new Property(ItemPropertyPath.Subject, "Team") });
+            service.UpdateItem(contactId, new PropertyCollection { new Property(ItemPropertyPath.DisplayName, "Anna") });
+
+            var ress = new Ress { RessID = 9010, ContactSyncKey = state };
+            var updated = new List<Contact>();
+            SetExchangeField("ress", ress);
+            SetExchangeField("service", service);
+            SetExchangeField("updatedItem", updated);
+            SetExchangeField("alreadyLoadedContacts", true);
+            ((Dictionary<int, ItemCollection>)typeof(Exchange).GetField("usersExistingContacts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[9010] = new ItemCollection();
+
+            typeof(Exchange).GetMethod("ContactExist", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
+
+            Assert.Equal("Anna", updated.Single().DisplayName);
+            Assert.NotEqual(state, ress.ContactSyncKey);
+        }
+
+        private static void SetExchangeField(string name, object value)
+        {
+            typeof(Exchange).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         }
 
         [Fact]
