@@ -124,10 +124,15 @@ namespace CalendarSync
 
                     catch (System.Net.WebException exc)
                     {
-                        if(exc.Message == "The remote server returned an error: (401) Unauthorized.")
+                        if(exc.Message == "The remote server returned an error: (401) Unauthorized." || (exc.Response is System.Net.HttpWebResponse && ((System.Net.HttpWebResponse)exc.Response).StatusCode == System.Net.HttpStatusCode.Unauthorized))
                         {
                             // Username or password wrong
                             LoginFailed(ress, conn);
+                        }
+                        else
+                        {
+                            Logger.Log("Finish, but with error", exc);
+                            ress.CalendarImportLastSyncKey = null;
                         }
                     }
                     catch (Exception e)
@@ -157,8 +162,9 @@ namespace CalendarSync
                                 Console.WriteLine("Table name: {0}", metatable.TableName);
                                 Console.Write("Customer ID: ");
                                 Console.WriteLine(entityInConflict.RessID);
-                                Console.ReadLine();
+                                occ.Resolve(RefreshMode.KeepChanges);
                             }
+                            conn.SubmitChanges();
 
 
                         }

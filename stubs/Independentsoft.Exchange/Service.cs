@@ -326,13 +326,26 @@ namespace Independentsoft.Exchange
 
         public FindItemResponse FindItem(StandardFolder folder, PropertyPathCollection propertyPaths, Restriction restriction, IndexedPageView view)
         {
+            return FindPage(new StandardFolderId(folder), restriction, view);
+        }
+
+        /// <summary>
+        /// One page of a folder, in another user's mailbox when the folder id names one.
+        /// </summary>
+        public FindItemResponse FindItem(StandardFolderId folderId, PropertyPathCollection propertyPaths, IndexedPageView view)
+        {
+            return FindPage(folderId, null, view);
+        }
+
+        private FindItemResponse FindPage(StandardFolderId folderId, Restriction restriction, IndexedPageView view)
+        {
             if (view == null)
             {
                 throw new ArgumentNullException("view");
             }
 
             ExchangeServer.Logon logon = ExchangeServer.SignIn(Url, Credentials);
-            List<Item> found = ExchangeServer.FindItems(logon, null, folder)
+            List<Item> found = ExchangeServer.FindItems(logon, folderId.Mailbox, folderId.Id)
                 .Where(x => restriction == null || restriction.IsMatch(x))
                 .ToList();
 

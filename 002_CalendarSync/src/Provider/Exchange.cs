@@ -149,7 +149,7 @@ namespace CalendarSync.Provider
 
         List<CalendarEvent> DeleteFennoRelItems()
         {
-            StandardFolderId calendarFolderId = new StandardFolderId(StandardFolder.Calendar);
+            StandardFolderId calendarFolderId = AdminUser.IsUsed ? new StandardFolderId(StandardFolder.Calendar, new Mailbox(Ress.Emp.DomainLoginName)) : new StandardFolderId(StandardFolder.Calendar);
             ItemIdCollection items = new ItemIdCollection();
             try
             {
@@ -158,7 +158,7 @@ namespace CalendarSync.Provider
                 while (true)
                 {
                     IndexedPageView indexedPageView = new IndexedPageView(offset, IndexBasePoint.Beginning, 100);
-                    FindItemResponse findItemResponse = exchService.FindItem(calendarFolderId.Id, AppointmentPropertyPath.AllPropertyPaths, indexedPageView);
+                    FindItemResponse findItemResponse = exchService.FindItem(calendarFolderId, AppointmentPropertyPath.AllPropertyPaths, indexedPageView);
 
                     for (int i = 0; i < findItemResponse.Items.Count; i++)
                     {
@@ -182,12 +182,12 @@ namespace CalendarSync.Provider
             {
                 Console.WriteLine("Error: " + ex.Message);
                 Console.WriteLine("Error: " + ex.XmlMessage);
-                Console.Read();
+                throw;
             }
             catch (WebException ex)
             {
                 Console.WriteLine("Error: " + ex.Message);
-                Console.Read();
+                throw;
             }
 
             exchService.DeleteItem(items);
@@ -243,7 +243,8 @@ namespace CalendarSync.Provider
 
             foreach (var calendarEvent in todo.DeletedItems.Where(x => x.IsFennoRel))
             {
-                DeleteEvent(calendarEvent);
+                if (!DeleteEvent(calendarEvent))
+                    continue;
                 worker.UpdateTask(calendarEvent);
                 Logger.Log("Item deleted: " + (calendarEvent.Subject ?? "<Empty>"));
             }
@@ -278,7 +279,7 @@ namespace CalendarSync.Provider
             catch (Exception ex)
             {
                 Logger.Log(ex.Message, ex);
-                throw ex;
+                return false;
             }
             finally
             {

@@ -245,13 +245,15 @@ namespace CalendarSync.Provider
             }
             foreach (var updatedItem in diff.UpdatedItems)
             {
-                UpdateEvent(updatedItem);
+                if (!UpdateEvent(updatedItem))
+                    continue;
                 worker.UpdateTask(updatedItem);
                 Logger.Log("Item updated: " + (updatedItem.Subject ?? "<Empty>"));
             }
             foreach (var deletedItem in diff.DeletedItems)
             {
-                DeleteEvent(deletedItem);
+                if (!DeleteEvent(deletedItem))
+                    continue;
                 worker.UpdateTask(deletedItem);
                 Logger.Log("Item deleted: " + (deletedItem.Subject ?? "<Empty>"));
             }
@@ -296,7 +298,8 @@ namespace CalendarSync.Provider
                 return GetFennoRelCalenderURI(service, calendar);
             }
 
-            tmpPostUri = retval;
+            if (calendar == (string.IsNullOrEmpty(Ress.CalendarImportCalendar) ? "FennoRel" : Ress.CalendarImportCalendar))
+                tmpPostUri = retval;
 
             return retval;
         }
