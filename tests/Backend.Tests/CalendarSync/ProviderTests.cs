@@ -50,7 +50,7 @@ namespace Backend.Tests.CalendarSync
         [Fact]
         public void ExchangeDeletesTheFennoRelItemsOfTheEmployeesMailboxWhenTheAdminIsUsed()
         {
-            const string url = "https://127.0.0.1/EWS/Provider.asmx";
+            const string url = "https://exchange.example/EWS/Provider.asmx";
             var employee = new Service(url, new NetworkCredential("bo", "pw"));
             var start = new DateTime(2026, 3, 2, 8, 0, 0);
             ItemId fennoRel = employee.CreateItem(new Appointment { Subject = "Task", StartTime = start, EndTime = start.AddHours(1), Categories = new[] { "FennoRel" } });
