@@ -48,7 +48,8 @@ namespace FennoRel
             {
                 try
                 {
-                    return new StreamReader(wc.OpenRead(url)).ReadToEnd();
+                    using (StreamReader reader = new StreamReader(wc.OpenRead(url)))
+                        return reader.ReadToEnd();
                 }
                 catch 
                 {

@@ -7,7 +7,7 @@ using log4net.Core;
 
 namespace FennoRel.Log4net
 {
-    public class LogEventRaiser
+    public class LogEventRaiser : IDisposable
     {
         #region Properties
 
@@ -86,6 +86,15 @@ namespace FennoRel.Log4net
 
         }
         #endregion
+
+        /// <summary>
+        /// Stops the timer and takes the appender off the root logger again.
+        /// </summary>
+        public void Dispose()
+        {
+            logTimer.Dispose();
+            (LogManager.GetRepository() as log4net.Repository.Hierarchy.Hierarchy).Root.RemoveAppender(appender);
+        }
 
         void logTimer_Elapsed(object sender, ElapsedEventArgs e)
         {

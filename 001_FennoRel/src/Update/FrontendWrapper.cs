@@ -94,16 +94,20 @@ namespace FennoRel.Update
             using (DatabaseHelper SqlHelper = new DatabaseHelper(sqlConnectionString))
             using (OleDbConnection OleConn = this.Ahelper.CreateConnection())
             {
-                OleDbCommand OleComm = OleConn.CreateCommand();
-                OleComm.CommandText = "SELECT wbSubVersion FROM sysUpdate";
-                int patchNumber = (int)OleComm.ExecuteScalar();
+                using (OleDbCommand OleComm = OleConn.CreateCommand())
+                {
+                    OleComm.CommandText = "SELECT wbSubVersion FROM sysUpdate";
+                    int patchNumber = (int)OleComm.ExecuteScalar();
 
-                SqlCommand SqlComm = SqlHelper.CreateSQLCommand();
-                SqlComm.CommandText = string.Format(
-                    "update wbVersion set BuildPatch = {0} where BuildNo = (SELECT max(BuildNo) FROM wbversion)",
-                    patchNumber);
+                    using (SqlCommand SqlComm = SqlHelper.CreateSQLCommand())
+                    {
+                        SqlComm.CommandText = string.Format(
+                            "update wbVersion set BuildPatch = {0} where BuildNo = (SELECT max(BuildNo) FROM wbversion)",
+                            patchNumber);
 
-                SqlComm.ExecuteNonQuery();
+                        SqlComm.ExecuteNonQuery();
+                    }
+                }
             }
         }
 

@@ -975,9 +975,11 @@ DROP PROCEDURE utl_renamedb");
 								dbHelperOld.ServerName,
 								Environment.MachineName
 								);
+							vrClient.Close();
 						}
 						catch (Exception ex)
 						{
+							vrClient.Abort();
 							log.Error(ex);
 						}						
 					}

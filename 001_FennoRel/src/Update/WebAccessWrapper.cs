@@ -4,6 +4,8 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Data.SqlClient;
+using System.Data.Common;
+using System.Text;
 
 namespace FennoRel.Update
 {
@@ -97,9 +99,11 @@ namespace FennoRel.Update
             string newConnectionString = string.Empty;
             if (!builder.IntegratedSecurity)
             {
-                newConnectionString = string.Format("Provider=SQLOLEDB.1;Persist Security Info=False;User ID={0};password={1};Initial Catalog={2};Data Source={3}",
+                StringBuilder password = new StringBuilder();
+                DbConnectionStringBuilder.AppendKeyValuePair(password, "password", builder.Password);
+                newConnectionString = string.Format("Provider=SQLOLEDB.1;Persist Security Info=False;User ID={0};{1};Initial Catalog={2};Data Source={3}",
                     builder.UserID,
-                    builder.Password,
+                    password,
                     builder.InitialCatalog,
                     builder.DataSource);
             }
@@ -112,7 +116,7 @@ namespace FennoRel.Update
 
             
             string cnStr = File.ReadAllText(Path.Combine(FolderName, @"wbinet\cnstrNew.asp"));
-            cnStr = cnStr.Replace("cnStr = GConnString", String.Format( "cnStr = \"{0}\"", newConnectionString));
+            cnStr = cnStr.Replace("cnStr = GConnString", String.Format( "cnStr = \"{0}\"", newConnectionString.Replace("\"", "\"\"")));
             File.WriteAllText(Path.Combine(FolderName, @"wbinet\cnstr.asp"), cnStr);
         }
     }

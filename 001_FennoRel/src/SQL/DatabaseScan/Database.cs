@@ -138,10 +138,12 @@ namespace FennoRel.SQL.DatabaseScan {
             Table table = Tables.Union(Views).AsParallel().SingleOrDefault(x => x.Name == name);
             if (table == null) {
                 if (!String.IsNullOrEmpty(name)) {
-                    SqlCommand comm = Connection.CreateSQLCommand();
-                    comm.CommandText = "SELECT [type] FROM sys.objects WHERE [name] = @name";
-                    comm.Parameters.AddWithValue("@name", name);
-                    object type = comm.ExecuteScalar();
+                    object type;
+                    using (SqlCommand comm = Connection.CreateSQLCommand()) {
+                        comm.CommandText = "SELECT [type] FROM sys.objects WHERE [name] = @name";
+                        comm.Parameters.AddWithValue("@name", name);
+                        type = comm.ExecuteScalar();
+                    }
                     if (string.IsNullOrEmpty((String)type) || String.IsNullOrWhiteSpace((String)type)) {
                         return;
                     }
@@ -796,7 +798,7 @@ namespace FennoRel.SQL.DatabaseScan {
         public IEnumerable<Trigger> GetAllTriggers() {
             List<Trigger> triggers = new List<Trigger>();
 
-            Tables.ForEach(x => {
+            Tables.Union(Views).ToList().ForEach(x => {
                 triggers.AddRange(x.Triggers);
             });
 
