@@ -29,9 +29,9 @@ namespace ContactsSync
                 Exchange.ConnectionString = connectionString;
                 Exchange.AdminServerUrl = conn.GetSysVal("878");
 
-                int sys877 = int.Parse(conn.GetSysVal("877"));
+                int maxFailedCount = int.Parse(conn.GetSysVal("877"));
 
-                foreach (var ress in ressList.Where(x => x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < sys877))
+                foreach (var ress in ressList.Where(x => x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < maxFailedCount))
                 {
                     try
                     {

@@ -19,7 +19,7 @@ namespace ContactsSync.Provider
         private static bool alreadyLoadedContacts = false;
         public static string ConnectionString;
         private static Ress ress;
-        private static List<Contact> updatedItem;
+        private static List<Contact> updatedItems;
 
         private static bool ContactExist(CalenderSyncResourceContactList resource)
         {
@@ -28,12 +28,12 @@ namespace ContactsSync.Provider
             try
             {
                 Exists exists = new Exists(Util.wbRessIdProp);
-                PropertyPathCollection tmpPropC = new PropertyPathCollection();
-                tmpPropC.Add(ItemPropertyPath.CreatedTime);
-                tmpPropC.Add(ItemPropertyPath.LastModifiedTime);
-                tmpPropC.Add(ItemPropertyPath.LastModifierName);
-                tmpPropC.Add(Util.wbRessIdProp);
-                tmpPropC.Add(Util.wbLastUpdated);
+                PropertyPathCollection contactProperties = new PropertyPathCollection();
+                contactProperties.Add(ItemPropertyPath.CreatedTime);
+                contactProperties.Add(ItemPropertyPath.LastModifiedTime);
+                contactProperties.Add(ItemPropertyPath.LastModifierName);
+                contactProperties.Add(Util.wbRessIdProp);
+                contactProperties.Add(Util.wbLastUpdated);
                 if (!alreadyLoadedContacts)
                 {
                     usersExistingContacts[ress.RessID].Clear();
@@ -42,7 +42,7 @@ namespace ContactsSync.Provider
                     while (true)
                     {
                         IndexedPageView page = new IndexedPageView(offsetPosition, IndexBasePoint.Beginning, 100);
-                        FindItemResponse findItemResponse = service.FindItem(StandardFolder.Contacts, tmpPropC, exists, page);
+                        FindItemResponse findItemResponse = service.FindItem(StandardFolder.Contacts, contactProperties, exists, page);
 
                         for (int i = 0; i < findItemResponse.Items.Count; ++i)
                             if (findItemResponse.Items[i] is Contact)
@@ -61,7 +61,7 @@ namespace ContactsSync.Provider
                     if (resource == null) //This was added to be called for new users. Exchange won't accept to have a Sync Request with an empty state.
                     {
                         string state = ress.ContactSyncKey;
-                        SyncItemsResponse syncResponse = service.SyncItems(StandardFolder.Contacts, tmpPropC, state);
+                        SyncItemsResponse syncResponse = service.SyncItems(StandardFolder.Contacts, contactProperties, state);
 
                         foreach (ItemId deletedItem in syncResponse.DeletedItems)
                         {
@@ -70,15 +70,15 @@ namespace ContactsSync.Provider
                                 usersExistingContacts[ress.RessID].Remove(contact);
                         }
                         foreach (Contact item in syncResponse.UpdatedItems.OfType<Contact>())
-                            updatedItem.Add(item);
+                            updatedItems.Add(item);
 
                         ress.ContactSyncKey = syncResponse.State;
                     }
                 if (resource != null)
                 {
-                    bool exists1 = usersExistingContacts[ress.RessID].Cast<Contact>().Any(x => Util.GetRessId(x) == resource.ResourceId);
+                    bool contactExists = usersExistingContacts[ress.RessID].Cast<Contact>().Any(x => Util.GetRessId(x) == resource.ResourceId);
 
-                    if (exists1)
+                    if (contactExists)
                         return true;
                 }
                 return false;
@@ -86,8 +86,7 @@ namespace ContactsSync.Provider
             finally
             {
                 watch.Stop();
-                var s = watch.Elapsed.ToString() + " - Contact exists";
-                Console.WriteLine(s);
+                Console.WriteLine(watch.Elapsed.ToString() + " - Contact exists");
             }
         }
 
@@ -101,10 +100,10 @@ namespace ContactsSync.Provider
             {
                 #region SETUP EXCHANGE PROPERTIES
 
-                ExtendedProperty ep1 = new ExtendedProperty(Util.wbRessIdProp, (long)resource.ResourceId);
-                ExtendedProperty ep2 = new ExtendedProperty(Util.wbLastUpdated, resource.ResourceLastUpdated.GetValueOrDefault().ToString());
-                PropertyName propName = new PropertyName("wbResourceTypeId", StandardPropertySet.PublicStrings, MapiPropertyType.Integer);
-                ExtendedProperty ep3 = new ExtendedProperty(propName, (long)resource.ResourceTypeId);
+                ExtendedProperty ressIdProperty = new ExtendedProperty(Util.wbRessIdProp, resource.ResourceId);
+                ExtendedProperty lastUpdatedProperty = new ExtendedProperty(Util.wbLastUpdated, resource.ResourceLastUpdated.GetValueOrDefault().ToString());
+                PropertyName resourceTypeIdName = new PropertyName("wbResourceTypeId", StandardPropertySet.PublicStrings, MapiPropertyType.Integer);
+                ExtendedProperty resourceTypeIdProperty = new ExtendedProperty(resourceTypeIdName, resource.ResourceTypeId);
 
 
                 Contact newContact = new Contact();
@@ -126,9 +125,9 @@ namespace ContactsSync.Provider
                 newContact.BusinessHomePage = resource.WebAddress;
 
 
-                newContact.ExtendedProperties.Add(ep1);
-                newContact.ExtendedProperties.Add(ep2);
-                newContact.ExtendedProperties.Add(ep3);
+                newContact.ExtendedProperties.Add(ressIdProperty);
+                newContact.ExtendedProperties.Add(lastUpdatedProperty);
+                newContact.ExtendedProperties.Add(resourceTypeIdProperty);
                 #endregion
                 usersExistingContacts[ress.RessID].Add(newContact);
                 if (usersContactsToCreate[ress.RessID].Count == 0)
@@ -170,62 +169,62 @@ namespace ContactsSync.Provider
             if (contact != null && contact.ItemId != null)
             {
                 //WE NEED TO COMPARE THE INNER LAST_MODIFIED_DATE...
-                if (((ExtendedProperty)contact.ExtendedProperties[Util.wbLastUpdated]).Value == resource.ResourceLastUpdated.GetValueOrDefault().ToString() && !forceUpdate)
+                if (contact.ExtendedProperties[Util.wbLastUpdated].Value == resource.ResourceLastUpdated.GetValueOrDefault().ToString() && !forceUpdate)
                     return;
 
                 try
                 {
-                    PropertyCollection pc = new PropertyCollection();
-                    Property prop1 = new Property(ItemPropertyPath.DisplayName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
-                    Property prop22 = new Property(ContactPropertyPath.GivenName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
-                    Property prop23 = new Property(ContactPropertyPath.JobTitle, string.IsNullOrEmpty(resource.PostTitle) ? null : resource.PostTitle);
-                    Property prop24 = new Property(ContactPropertyPath.CompanyName, string.IsNullOrEmpty(resource.CompanyName) ? null : resource.CompanyName);
-                    Property prop25 = new Property(ContactPropertyPath.Email1Address, string.IsNullOrEmpty(resource.Email) ? null : resource.Email);
-                    Property prop26 = new Property(ContactPropertyPath.Email1DisplayName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
-                    Property prop27 = new Property(ContactPropertyPath.HomePhone, string.IsNullOrEmpty(resource.Telephone1) ? null : resource.Telephone1);
-                    Property prop28 = new Property(ContactPropertyPath.HomePhone2, string.IsNullOrEmpty(resource.Telephone2) ? null : resource.Telephone2);
-                    Property prop29 = new Property(ContactPropertyPath.MobilePhone, string.IsNullOrEmpty(resource.MobilePhone) ? null : resource.MobilePhone);
-                    Property prop30 = new Property(ContactPropertyPath.BusinessPhone, string.IsNullOrEmpty(resource.CompanyTelephone) ? null : resource.CompanyTelephone);
-                    Property prop31 = new Property(ContactPropertyPath.BusinessAddressStreet, string.IsNullOrEmpty(resource.CompanyAddressLine1) ? null : resource.CompanyAddressLine1);
-                    Property prop32 = new Property(ContactPropertyPath.BusinessAddressPostalCode, string.IsNullOrEmpty(resource.CompanyPostCode) ? null : resource.CompanyPostCode);
-                    Property prop33 = new Property(ContactPropertyPath.BusinessAddressCountry, string.IsNullOrEmpty(resource.CompanyCountry) ? null : resource.CompanyCountry);
-                    Property prop34 = new Property(ContactPropertyPath.BusinessHomePage, string.IsNullOrEmpty(resource.WebAddress) ? null : resource.WebAddress);
-                    ExtendedProperty ep = new ExtendedProperty(Util.wbLastUpdated, resource.ResourceLastUpdated.GetValueOrDefault().ToString());
+                    PropertyCollection properties = new PropertyCollection();
+                    Property displayName = new Property(ItemPropertyPath.DisplayName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
+                    Property givenName = new Property(ContactPropertyPath.GivenName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
+                    Property jobTitle = new Property(ContactPropertyPath.JobTitle, string.IsNullOrEmpty(resource.PostTitle) ? null : resource.PostTitle);
+                    Property companyName = new Property(ContactPropertyPath.CompanyName, string.IsNullOrEmpty(resource.CompanyName) ? null : resource.CompanyName);
+                    Property email1Address = new Property(ContactPropertyPath.Email1Address, string.IsNullOrEmpty(resource.Email) ? null : resource.Email);
+                    Property email1DisplayName = new Property(ContactPropertyPath.Email1DisplayName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
+                    Property homePhone = new Property(ContactPropertyPath.HomePhone, string.IsNullOrEmpty(resource.Telephone1) ? null : resource.Telephone1);
+                    Property homePhone2 = new Property(ContactPropertyPath.HomePhone2, string.IsNullOrEmpty(resource.Telephone2) ? null : resource.Telephone2);
+                    Property mobilePhone = new Property(ContactPropertyPath.MobilePhone, string.IsNullOrEmpty(resource.MobilePhone) ? null : resource.MobilePhone);
+                    Property businessPhone = new Property(ContactPropertyPath.BusinessPhone, string.IsNullOrEmpty(resource.CompanyTelephone) ? null : resource.CompanyTelephone);
+                    Property businessAddressStreet = new Property(ContactPropertyPath.BusinessAddressStreet, string.IsNullOrEmpty(resource.CompanyAddressLine1) ? null : resource.CompanyAddressLine1);
+                    Property businessAddressPostalCode = new Property(ContactPropertyPath.BusinessAddressPostalCode, string.IsNullOrEmpty(resource.CompanyPostCode) ? null : resource.CompanyPostCode);
+                    Property businessAddressCountry = new Property(ContactPropertyPath.BusinessAddressCountry, string.IsNullOrEmpty(resource.CompanyCountry) ? null : resource.CompanyCountry);
+                    Property businessHomePage = new Property(ContactPropertyPath.BusinessHomePage, string.IsNullOrEmpty(resource.WebAddress) ? null : resource.WebAddress);
+                    ExtendedProperty lastUpdated = new ExtendedProperty(Util.wbLastUpdated, resource.ResourceLastUpdated.GetValueOrDefault().ToString());
 
-                    pc.Add(prop1);
-                    pc.Add(prop25);
-                    pc.Add(prop22);
-                    pc.Add(prop23);
-                    pc.Add(prop24);
-                    pc.Add(prop26);
-                    pc.Add(prop27);
-                    pc.Add(prop28);
-                    pc.Add(prop29);
-                    pc.Add(prop30);
-                    pc.Add(prop31);
-                    pc.Add(prop32);
-                    pc.Add(prop33);
-                    pc.Add(prop34);
-                    pc.Add(ep);
+                    properties.Add(displayName);
+                    properties.Add(email1Address);
+                    properties.Add(givenName);
+                    properties.Add(jobTitle);
+                    properties.Add(companyName);
+                    properties.Add(email1DisplayName);
+                    properties.Add(homePhone);
+                    properties.Add(homePhone2);
+                    properties.Add(mobilePhone);
+                    properties.Add(businessPhone);
+                    properties.Add(businessAddressStreet);
+                    properties.Add(businessAddressPostalCode);
+                    properties.Add(businessAddressCountry);
+                    properties.Add(businessHomePage);
+                    properties.Add(lastUpdated);
                     int extendedPropertyIndex = 0;
                     foreach (ExtendedProperty epRec in contact.ExtendedProperties)
                     {
                         //Comparing the object isn't working, so comparing the name.
                         if (((PropertyName)epRec.PropertyPath).Name == Util.wbLastUpdated.Name)
-                            ((Property)contact.ExtendedProperties[extendedPropertyIndex]).Value = resource.ResourceLastUpdated.GetValueOrDefault().ToString();
+                            contact.ExtendedProperties[extendedPropertyIndex].Value = resource.ResourceLastUpdated.GetValueOrDefault().ToString();
                         extendedPropertyIndex++;
                     }
-                    service.UpdateItem(contact.ItemId, pc, ConflictResolution.AlwaysOverwrite);
+                    service.UpdateItem(contact.ItemId, properties, ConflictResolution.AlwaysOverwrite);
 
                     //Now get the updated version, get the createddate and refresh the memory Object with the newest data.
-                    PropertyPathCollection properties2 = new PropertyPathCollection();
-                    properties2.Add(ItemPropertyPath.CreatedTime);
-                    properties2.Add(ItemPropertyPath.LastModifiedTime);
-                    properties2.Add(ItemPropertyPath.LastModifierName);
-                    properties2.Add(Util.wbRessIdProp);
-                    properties2.Add(Util.wbLastUpdated);
+                    PropertyPathCollection refreshProperties = new PropertyPathCollection();
+                    refreshProperties.Add(ItemPropertyPath.CreatedTime);
+                    refreshProperties.Add(ItemPropertyPath.LastModifiedTime);
+                    refreshProperties.Add(ItemPropertyPath.LastModifierName);
+                    refreshProperties.Add(Util.wbRessIdProp);
+                    refreshProperties.Add(Util.wbLastUpdated);
 
-                    Item item = service.GetItem(contact.ItemId, properties2);
+                    Item item = service.GetItem(contact.ItemId, refreshProperties);
                     usersExistingContacts[ress.RessID].Remove(contact);
                     usersExistingContacts[ress.RessID].Add(item);
 
@@ -248,8 +247,8 @@ namespace ContactsSync.Provider
         #region Public Methods
         public static void Sync(Ress resource)
         {
-            var stp1 = new Stopwatch();
-            stp1.Start();
+            var syncWatch = new Stopwatch();
+            syncWatch.Start();
             ress = resource;
             NetworkCredential calendarImport = new NetworkCredential(ress.CalendarImportUser, Util.DecryptString(ress.CalendarImportPassword, "DECRYPTION_KEY_PLACEHOLDER"));
             service = new Service(ress.CalenderSyncServerURL ?? AdminServerUrl, calendarImport);
@@ -258,7 +257,7 @@ namespace ContactsSync.Provider
 
             service.RequestServerVersion = RequestServerVersion.Exchange2010_SP1;
 
-            updatedItem = new List<Contact>();
+            updatedItems = new List<Contact>();
             if (!usersExistingContacts.ContainsKey(ress.RessID))
                 usersExistingContacts.Add(ress.RessID, new ItemCollection());
             if (!usersContactsToCreate.ContainsKey(ress.RessID))
@@ -268,49 +267,47 @@ namespace ContactsSync.Provider
             {
                 if (string.IsNullOrEmpty(ress.ContactSyncKey))
                 {
-                    var stpD = new Stopwatch();
-                    stpD.Start();
+                    var removeAllWatch = new Stopwatch();
+                    removeAllWatch.Start();
                     //This means that the process hasn't been ran before. So we have to remove all the contacts and start again.
                     ContactExist(null); //Get all the data.
                     if(usersExistingContacts[ress.RessID].Count > 0)
                     {
-                        ItemIdCollection tmpDel = new ItemIdCollection();
-                        foreach (ItemId tmpItem in (usersExistingContacts[ress.RessID].Cast<Contact>().Select(x => x.ItemId)))
-                            tmpDel.Add(tmpItem);
-                        service.DeleteItem(tmpDel);
+                        ItemIdCollection allContactIds = new ItemIdCollection();
+                        foreach (ItemId contactId in usersExistingContacts[ress.RessID].Cast<Contact>().Select(x => x.ItemId))
+                            allContactIds.Add(contactId);
+                        service.DeleteItem(allContactIds);
                         usersExistingContacts[ress.RessID].Clear();
                     }
-                    stpD.Stop();
-                    var ss2 = stpD.Elapsed.ToString() + " - Remove all";
-                    Console.WriteLine(ss2);
+                    removeAllWatch.Stop();
+                    Console.WriteLine(removeAllWatch.Elapsed.ToString() + " - Remove all");
                 }
-                alreadyLoadedContacts = usersExistingContacts[ress.RessID].Count == 0 ? false : true;
+                alreadyLoadedContacts = usersExistingContacts[ress.RessID].Count != 0;
 
                 #region SyncActions
                 //Get delete, update & new
 
                 //Delete dataset
-                var stp2 = new Stopwatch();
-                var resses = context.GetUserResourceContactList(resource.RessID, resource.RessID).Select(x => x.ResourceId).ToList();
-                stp2.Stop();
-                var s2 = stp2.Elapsed.ToString() + " - Get DB data";
-                Console.WriteLine(s2);
+                var dbWatch = new Stopwatch();
+                var resourceIds = context.GetUserResourceContactList(resource.RessID, resource.RessID).Select(x => x.ResourceId).ToList();
+                dbWatch.Stop();
+                Console.WriteLine(dbWatch.Elapsed.ToString() + " - Get DB data");
 
                 ContactExist(null); //Get all the data.
-                var stp4 = new Stopwatch();
-                stp4.Start();
+                var cleanUpWatch = new Stopwatch();
+                cleanUpWatch.Start();
 
-                ItemIdCollection tmpItemIdContainer = new ItemIdCollection();
-                var tmpList = usersExistingContacts[resource.RessID].Cast<Contact>().Where(x => !resses.Contains(Util.GetRessId(x))).ToList();
-                tmpList.ForEach(x => tmpItemIdContainer.Add(x.ItemId));
+                ItemIdCollection removedContactIds = new ItemIdCollection();
+                var contactsToDelete = usersExistingContacts[resource.RessID].Cast<Contact>().Where(x => !resourceIds.Contains(Util.GetRessId(x))).ToList();
+                contactsToDelete.ForEach(x => removedContactIds.Add(x.ItemId));
 
-                if (tmpItemIdContainer.Count > 0)
-                    service.DeleteItem(tmpItemIdContainer);
+                if (removedContactIds.Count > 0)
+                    service.DeleteItem(removedContactIds);
                 
-                while ((tmpList = usersExistingContacts[resource.RessID].Cast<Contact>().Take(1000).Where(x => usersExistingContacts[resource.RessID].Cast<Contact>().Count(y => Util.GetRessId(y) == Util.GetRessId(x)) > 1).ToList()).Count > 0)
+                while ((contactsToDelete = usersExistingContacts[resource.RessID].Cast<Contact>().Take(1000).Where(x => usersExistingContacts[resource.RessID].Cast<Contact>().Count(y => Util.GetRessId(y) == Util.GetRessId(x)) > 1).ToList()).Count > 0)
                 {
                     ItemIdCollection ids = new ItemIdCollection();
-                    tmpList.ForEach(x =>
+                    contactsToDelete.ForEach(x =>
                     {
                         usersExistingContacts[resource.RessID].Remove(x);
                         ids.Add(x.ItemId);
@@ -321,21 +318,17 @@ namespace ContactsSync.Provider
                     }catch(Exception) { alreadyLoadedContacts = false; }
                 }
                 
-                stp4.Stop();
-                var s24 = stp4.Elapsed.ToString() + " - Clean up & duplicate";
-                Console.WriteLine(s24);
+                cleanUpWatch.Stop();
+                Console.WriteLine(cleanUpWatch.Elapsed.ToString() + " - Clean up & duplicate");
 
                 //Update / Add dataset
-                stp2.Start();
+                dbWatch.Start();
                 var resourceContactList = context.CalenderSyncResourceContactLists.Where(x => context.GetUserResourceContactList(resource.RessID, resource.RessID).Select(y => y.ResourceId).Contains(x.ResourceId)).ToList();
-                stp2.Stop();
-                var s22 = stp2.Elapsed.ToString() + " - Get DB data";
-                Console.WriteLine(s22);
-                var tc11 = usersExistingContacts[resource.RessID].Cast<Contact>().ToList();
-                var tc22 = tc11.Select(x => Util.GetRessId(x)).ToList();
-                
-                var stp1123 = new Stopwatch();
-                stp1123.Start();
+                dbWatch.Stop();
+                Console.WriteLine(dbWatch.Elapsed.ToString() + " - Get DB data");
+
+                var addWatch = new Stopwatch();
+                addWatch.Start();
                 foreach (CalenderSyncResourceContactList r in resourceContactList)
                 {
                     Contact alreadyExistingContact = usersExistingContacts[resource.RessID].Cast<Contact>().FirstOrDefault(x => Util.GetRessId(x) == r.ResourceId);
@@ -343,24 +336,24 @@ namespace ContactsSync.Provider
                     {
                         if (r.ResourceLastUpdated > alreadyExistingContact.LastModifiedTime)//Only if it is newer
                             UpdateContact(r, false);
-                        if (updatedItem.Any(x => Util.GetRessId(x) == r.ResourceId))
+                        if (updatedItems.Any(x => Util.GetRessId(x) == r.ResourceId))
                             UpdateContact(r, true);
                     }
                     else
                         AddContact(r);
                 }
                 ContactExist(null);
-                #region ProcessInBLocks
+                #region ProcessInBlocks
                 if (usersContactsToCreate[resource.RessID].Count > 0)
                 {
-                    foreach (KeyValuePair<int, ItemCollection> pairs in usersContactsToCreate[resource.RessID])
+                    foreach (KeyValuePair<int, ItemCollection> block in usersContactsToCreate[resource.RessID])
                     {
                         try
                         {
-                            service.CreateItem(pairs.Value);
+                            service.CreateItem(block.Value);
                         }catch(Exception)
                         {
-                            foreach(Contact con in pairs.Value)
+                            foreach(Contact con in block.Value)
                             {
                                 try
                                 {
@@ -380,13 +373,12 @@ namespace ContactsSync.Provider
                     ContactExist(null);
                 }
                 #endregion
-                stp1123.Stop();
-                var s1123 = stp1123.Elapsed.ToString() + " - Add contacts";
-                Console.WriteLine(s1123);
+                addWatch.Stop();
+                Console.WriteLine(addWatch.Elapsed.ToString() + " - Add contacts");
                 #endregion
             }
-            stp1.Stop();
-            Console.WriteLine(stp1.Elapsed.ToString());
+            syncWatch.Stop();
+            Console.WriteLine(syncWatch.Elapsed.ToString());
         }
 
 

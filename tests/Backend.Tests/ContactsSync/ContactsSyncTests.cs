@@ -57,7 +57,7 @@ namespace Backend.Tests.ContactsSync
             var updated = new List<Contact>();
             SetExchangeField("ress", ress);
             SetExchangeField("service", service);
-            SetExchangeField("updatedItem", updated);
+            SetExchangeField("updatedItems", updated);
             SetExchangeField("alreadyLoadedContacts", true);
             ((Dictionary<int, ItemCollection>)typeof(Exchange).GetField("usersExistingContacts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[9010] = new ItemCollection();
 
