@@ -384,14 +384,14 @@ namespace FennoRel.Update
 							}
 							sw.Stop();
 
-							var sw2 = new Stopwatch();
-							sw2.Start();
-							while (dbHelperOld.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && sw2.Elapsed.TotalSeconds < 120)
+							var agentStopwatch = new Stopwatch();
+							agentStopwatch.Start();
+							while (dbHelperOld.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && agentStopwatch.Elapsed.TotalSeconds < 120)
 							{
-								log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", (120 - sw2.Elapsed.TotalSeconds));
+								log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", (120 - agentStopwatch.Elapsed.TotalSeconds));
 								System.Threading.Thread.Sleep(1000);
 							}
-							sw2.Stop();
+							agentStopwatch.Stop();
 						}
 					}
 
@@ -462,16 +462,16 @@ namespace FennoRel.Update
 						foreach (var prox in packList.UpdatePackCheckProcudureList.Where(x => x.FromBuildNo >= OldBuildNo && x.ToBuildNo <= NewBuildNo))
 						{
 							dbHelperOld.RunSQLCode(prox.SPCode); // May Throw an Execption
-							object intResult = dbHelperOld.RunSQLCodeScalar(string.Format("EXEC {0}", prox.SPName));
-							if (intResult is string)
+							object checkResult = dbHelperOld.RunSQLCodeScalar(string.Format("EXEC {0}", prox.SPName));
+							if (checkResult is string)
 							{
-							    Exception s = new Exception(intResult.ToString());
-								log.Fatal(s.Message);
-								throw s;
+							    Exception checkError = new Exception(checkResult.ToString());
+								log.Fatal(checkError.Message);
+								throw checkError;
 							}
 							else
 							{
-								log.DebugFormat("Result for: {0} Result: {1}", prox.SPName, intResult); // Should be 0
+								log.DebugFormat("Result for: {0} Result: {1}", prox.SPName, checkResult); // Should be 0
 							}
 						}
 
