@@ -816,25 +816,25 @@ DROP PROCEDURE utl_renamedb");
 
 						Version version = new Version(major, minor, build, revision);
 
-						SilverlightWrapper Silverlight = UseLocalDataFiles ? new SilverlightWrapper(LocalDataSilverlight, true) : new SilverlightWrapper(version, CacheFolder);
+						SilverlightWrapper silverlight = UseLocalDataFiles ? new SilverlightWrapper(LocalDataSilverlight, true) : new SilverlightWrapper(version, CacheFolder);
 
 
 						log.Info("Setting connection string");
-						Silverlight.SetConnectionString(WebConfigConnectionString != null ? WebConfigConnectionString : conSB.ConnectionString, UseSSLWebConfig);
+						silverlight.SetConnectionString(WebConfigConnectionString != null ? WebConfigConnectionString : conSB.ConnectionString, UseSSLWebConfig);
 
 						log.Info("Generating machine key");
-						Silverlight.SetMachineKey();
+						silverlight.SetMachineKey();
 
 						if (UseSilverlightCDN)
 						{
 							log.Info("Enabling Silverlight CDN");
-							Silverlight.EnableCDN();
+							silverlight.EnableCDN();
 						}
 
 						if (UseSSLReverseProxy)
 						{
 							log.Info("Enabling SSL for Reverse proxy configuration");
-							Silverlight.SetClientSSLForReverseProxy();
+							silverlight.SetClientSSLForReverseProxy();
 						}
 
 						log.Info("Deleting existing files");
@@ -854,7 +854,7 @@ DROP PROCEDURE utl_renamedb");
 						}
 
 						log.Info("Copying to destination");
-						FileHandling.CopyFilesAndDirectorysInDirectory(Silverlight.FolderName, SilverlightPath);
+						FileHandling.CopyFilesAndDirectorysInDirectory(silverlight.FolderName, SilverlightPath);
 					}
 					#endregion Silverlight
 
