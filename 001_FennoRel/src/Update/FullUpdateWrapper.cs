@@ -585,8 +585,7 @@ DROP PROCEDURE utl_renamedb");
 
 							if (intResult != 0)
 							{
-								Exception execption = new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", intResult));
-								throw execption;
+								throw new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", intResult));
 							}
 						}
 
