@@ -38,16 +38,16 @@ namespace FennoRel.Update
             if (!FennoRel.Web.DownloadFile(url.AbsoluteUri ,TempFile))
                 throw new PatchWrapperOpenException(string.Format("Could not download the file: {0}", url.AbsoluteUri));
 
-            this.PathWrapperOpenPrivate(TempFile, true);
+            this.PatchWrapperOpenPrivate(TempFile, true);
         }
 
         public PatchWrapper(string path, bool isZip = true)
         {
             log.DebugFormat("Opninig Path Data from: {0} IsZip: {1}", path, isZip);
-            this.PathWrapperOpenPrivate(path,isZip);
+            this.PatchWrapperOpenPrivate(path,isZip);
         }
 
-        private void PathWrapperOpenPrivate(string path, bool isZip)
+        private void PatchWrapperOpenPrivate(string path, bool isZip)
         {
             if (isZip)
             {
