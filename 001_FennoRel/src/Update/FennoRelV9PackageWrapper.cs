@@ -31,7 +31,7 @@ namespace FennoRel.Update
             }
             else
             {
-                var localName = Path.Combine(Path.GetTempPath(), string.Format(DefaultZipName));
+                var localName = Path.Combine(Path.GetTempPath(), DefaultZipName);
                 if (!Web.DownloadFile(url, localName))
                 {
                     throw new Exception(string.Format("Could not download file from: {0}", url));
