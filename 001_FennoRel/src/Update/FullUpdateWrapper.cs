@@ -384,14 +384,14 @@ namespace FennoRel.Update
 							}
 							sw.Stop();
 
-							var sw2 = new Stopwatch();
-							sw2.Start();
-							while (dbHelperOld.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && sw2.Elapsed.TotalSeconds < 120)
+							var agentStopwatch = new Stopwatch();
+							agentStopwatch.Start();
+							while (dbHelperOld.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && agentStopwatch.Elapsed.TotalSeconds < 120)
 							{
-								log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", (120 - sw2.Elapsed.TotalSeconds));
+								log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", (120 - agentStopwatch.Elapsed.TotalSeconds));
 								System.Threading.Thread.Sleep(1000);
 							}
-							sw2.Stop();
+							agentStopwatch.Stop();
 						}
 					}
 
@@ -462,16 +462,16 @@ namespace FennoRel.Update
 						foreach (var prox in packList.UpdatePackCheckProcudureList.Where(x => x.FromBuildNo >= OldBuildNo && x.ToBuildNo <= NewBuildNo))
 						{
 							dbHelperOld.RunSQLCode(prox.SPCode); // May Throw an Execption
-							object intResult = dbHelperOld.RunSQLCodeScalar(string.Format("EXEC {0}", prox.SPName));
-							if (intResult is string)
+							object checkResult = dbHelperOld.RunSQLCodeScalar(string.Format("EXEC {0}", prox.SPName));
+							if (checkResult is string)
 							{
-							    Exception s = new Exception(intResult.ToString());
-								log.Fatal(s.Message);
-								throw s;
+							    Exception checkError = new Exception(checkResult.ToString());
+								log.Fatal(checkError.Message);
+								throw checkError;
 							}
 							else
 							{
-								log.DebugFormat("Result for: {0} Result: {1}", prox.SPName, intResult); // Should be 0
+								log.DebugFormat("Result for: {0} Result: {1}", prox.SPName, checkResult); // Should be 0
 							}
 						}
 
@@ -585,8 +585,7 @@ DROP PROCEDURE utl_renamedb");
 
 							if (intResult != 0)
 							{
-								Exception execption = new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", intResult));
-								throw execption;
+								throw new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", intResult));
 							}
 						}
 
@@ -816,25 +815,25 @@ DROP PROCEDURE utl_renamedb");
 
 						Version version = new Version(major, minor, build, revision);
 
-						SilverlightWrapper Silverlight = UseLocalDataFiles ? new SilverlightWrapper(LocalDataSilverlight, true) : new SilverlightWrapper(version, CacheFolder);
+						SilverlightWrapper silverlight = UseLocalDataFiles ? new SilverlightWrapper(LocalDataSilverlight, true) : new SilverlightWrapper(version, CacheFolder);
 
 
 						log.Info("Setting connection string");
-						Silverlight.SetConnectionString(WebConfigConnectionString != null ? WebConfigConnectionString : conSB.ConnectionString, UseSSLWebConfig);
+						silverlight.SetConnectionString(WebConfigConnectionString != null ? WebConfigConnectionString : conSB.ConnectionString, UseSSLWebConfig);
 
 						log.Info("Generating machine key");
-						Silverlight.SetMachineKey();
+						silverlight.SetMachineKey();
 
 						if (UseSilverlightCDN)
 						{
 							log.Info("Enabling Silverlight CDN");
-							Silverlight.EnableCDN();
+							silverlight.EnableCDN();
 						}
 
 						if (UseSSLReverseProxy)
 						{
 							log.Info("Enabling SSL for Reverse proxy configuration");
-							Silverlight.SetClientSSLForReverseProxy();
+							silverlight.SetClientSSLForReverseProxy();
 						}
 
 						log.Info("Deleting existing files");
@@ -854,7 +853,7 @@ DROP PROCEDURE utl_renamedb");
 						}
 
 						log.Info("Copying to destination");
-						FileHandling.CopyFilesAndDirectorysInDirectory(Silverlight.FolderName, SilverlightPath);
+						FileHandling.CopyFilesAndDirectorysInDirectory(silverlight.FolderName, SilverlightPath);
 					}
 					#endregion Silverlight
 
