@@ -704,34 +704,34 @@ namespace FennoRel.SQL.DatabaseScan {
             int depLvl = 0;
             while(sortRemaning.Count > 0) {
                 log.InfoFormat("Sort view dependancy level: {0}", depLvl);
-                List<View> depLevel = new List<View>(); 
+                List<View> levelItems = new List<View>(); 
 
                 foreach (var item in sortRemaning.ToArray()) {
-                    bool someOfMyDepsAreNotDone = true;
+                    bool allDepsAreDone = true;
 
                     foreach (var dep in item.Dependancys.Where(x => x.GetType() == typeof(View))) {
                         if (sortRemaning.Contains(dep)) {
-                            someOfMyDepsAreNotDone = false;
+                            allDepsAreDone = false;
                         }
                     }
 
-                    if (someOfMyDepsAreNotDone) {
+                    if (allDepsAreDone) {
                         item.DependencyLevel = depLvl;
-                        depLevel.Add(item);
+                        levelItems.Add(item);
                         log.DebugFormat("Added: {0} To dep level: {1}", item.Name, depLvl);
                     }
                 }
 
-                if(depLevel.Count == 0) {
+                if(levelItems.Count == 0) {
                     log.Warn("Found circular dependencies");
                     foreach(var item in sortRemaning) {
                         log.WarnFormat("Circular dependacies: {0}", item.Name);
                         item.DependencyLevel = depLvl;
-                        depLevel.Add(item);
+                        levelItems.Add(item);
                     }
                 }
 
-                depLevel.ForEach(x => sortRemaning.Remove(x));
+                levelItems.ForEach(x => sortRemaning.Remove(x));
                 depLvl++;
             }
         }
@@ -754,34 +754,34 @@ namespace FennoRel.SQL.DatabaseScan {
             int depLvl = 0;
             while(sortRemaning.Count > 0) {
                 log.InfoFormat("Sort database object dependancy level: {0}", depLvl);
-                List<DatabaseObject> depLevel = new List<DatabaseObject>();
+                List<DatabaseObject> levelItems = new List<DatabaseObject>();
 
                 foreach(var dbObject in sortRemaning.ToArray()) {
-                    bool someOfMyDepsAreNotDone = true;
+                    bool allDepsAreDone = true;
 
                     foreach(var dep in dbObject.Dependancys.Where(x => (x.GetType() == typeof(View) || x.GetType() == typeof(Function)) && x.Name != dbObject.Name)) {
                         if(sortRemaning.Contains(dep)) {
-                            someOfMyDepsAreNotDone = false;
+                            allDepsAreDone = false;
                         }
                     }
 
-                    if(someOfMyDepsAreNotDone) {
+                    if(allDepsAreDone) {
                         dbObject.DependencyLevel = depLvl;
-                        depLevel.Add(dbObject);
+                        levelItems.Add(dbObject);
                         log.DebugFormat("Added: {0} To dep level: {1}", dbObject.Name, depLvl);
                     }
                 }
 
-                if(depLevel.Count == 0) {
+                if(levelItems.Count == 0) {
                     log.Warn("Found circular dependencies");
                     foreach(var dbObject in sortRemaning) {
                         log.WarnFormat("Circular dependacies: {0}", dbObject.Name);
                         dbObject.DependencyLevel = depLvl;
-                        depLevel.Add(dbObject);
+                        levelItems.Add(dbObject);
                     }
                 }
 
-                depLevel.ForEach(x => sortRemaning.Remove(x));
+                levelItems.ForEach(x => sortRemaning.Remove(x));
                 depLvl++;
             }
         }
