@@ -341,9 +341,9 @@ namespace FennoRel.SQL
             {
                 cmd.CommandText = "select dbo.GetSysVal(@name)";
                 cmd.Parameters.AddWithValue("@name", name);
-                var tmp = cmd.ExecuteScalar();
-                if (tmp != null)
-                    return tmp.ToString();
+                var value = cmd.ExecuteScalar();
+                if (value != null)
+                    return value.ToString();
 
                 return null;
             }

@@ -840,8 +840,8 @@ namespace FennoRel.SQL.DatabaseScan {
                 command.CommandText = "SELECT OBJECT_ID(@name)";
                 command.Parameters.AddWithValue("@name", name);
 
-                var r = command.ExecuteScalar();
-                return (r != null && r != DBNull.Value);
+                var objectId = command.ExecuteScalar();
+                return (objectId != null && objectId != DBNull.Value);
             }
         }
 
@@ -854,11 +854,11 @@ namespace FennoRel.SQL.DatabaseScan {
                 command.CommandText = "SELECT [type] FROM sys.objects WHERE [name] = @name";
                 command.Parameters.AddWithValue("@name", name);
 
-                var r = command.ExecuteScalar();
-                if (string.IsNullOrEmpty(r as string)) {
+                var type = command.ExecuteScalar();
+                if (string.IsNullOrEmpty(type as string)) {
                     return string.Empty;
                 }
-                return (String)r;
+                return (String)type;
             }
         }
         #endregion
