@@ -106,7 +106,7 @@ namespace FennoRel.Access
                 bool first = true;
                 // Stays true when no integer column exists; then no statement runs and the view is
                 // linked without a key.
-                bool viewIsEmpty = true;
+                bool noKeyColumn = true;
                 foreach (ADOX.Column c in t.Columns)
                 {
                     if (c.Type == ADOX.DataTypeEnum.adBigInt || c.Type == ADOX.DataTypeEnum.adInteger || c.Type == ADOX.DataTypeEnum.adSmallInt ||
@@ -119,7 +119,7 @@ namespace FennoRel.Access
                         else
                         {
                             first = false;
-                            viewIsEmpty = false;
+                            noKeyColumn = false;
                         }
 
                         sbPrimaryKey.Append("[" + c.Name + "]");
@@ -127,7 +127,7 @@ namespace FennoRel.Access
                 }
                 sbPrimaryKey.Append(")");
 
-                if (!viewIsEmpty)
+                if (!noKeyColumn)
                 {
                     object recordsAffected;
                     this._connection.Execute(sbPrimaryKey.ToString(), out recordsAffected, 0);
