@@ -619,7 +619,7 @@ namespace FennoRel.SQL
         /// ObjectTypes: http://warp.its.unc.edu/myunc/common/navpop/vmsnew/sqlref/appd.htm#x2vtsql_schobjecttypes_73
         /// </summary>
         /// <param name="objectName"></param>
-        /// <param name="objectName"></param>
+        /// <param name="objectType"></param>
         /// <returns></returns>
         public bool SQLObjectExist(string objectName, ObjectType objectType)
         {
@@ -646,7 +646,7 @@ namespace FennoRel.SQL
         /// <summary>
         /// Gets the collation of the given database.
         /// </summary>
-        /// <param name="database"></param>
+        /// <param name="name"></param>
         /// <returns></returns>
         public string GetCollation(string name)
         {
