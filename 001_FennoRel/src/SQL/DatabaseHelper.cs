@@ -341,9 +341,9 @@ namespace FennoRel.SQL
             {
                 cmd.CommandText = "select dbo.GetSysVal(@name)";
                 cmd.Parameters.AddWithValue("@name", name);
-                var tmp = cmd.ExecuteScalar();
-                if (tmp != null)
-                    return tmp.ToString();
+                var value = cmd.ExecuteScalar();
+                if (value != null)
+                    return value.ToString();
 
                 return null;
             }
@@ -619,7 +619,7 @@ namespace FennoRel.SQL
         /// ObjectTypes: http://warp.its.unc.edu/myunc/common/navpop/vmsnew/sqlref/appd.htm#x2vtsql_schobjecttypes_73
         /// </summary>
         /// <param name="objectName"></param>
-        /// <param name="objectName"></param>
+        /// <param name="objectType"></param>
         /// <returns></returns>
         public bool SQLObjectExist(string objectName, ObjectType objectType)
         {
@@ -646,7 +646,7 @@ namespace FennoRel.SQL
         /// <summary>
         /// Gets the collation of the given database.
         /// </summary>
-        /// <param name="database"></param>
+        /// <param name="name"></param>
         /// <returns></returns>
         public string GetCollation(string name)
         {
