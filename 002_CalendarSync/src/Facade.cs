@@ -26,15 +26,15 @@ namespace CalendarSync
         {
             ConnectionString = connectionString;
             this.agentId = agentId;
-            var x = 0;
-            var y = 0;
-            int.TryParse(paramters[(int)CalendarParameter.CalendarStartWeek], out x);
-            int.TryParse(paramters[(int)CalendarParameter.CalendarEndWeek], out y);
+            var startWeek = 0;
+            var endWeek = 0;
+            int.TryParse(paramters[(int)CalendarParameter.CalendarStartWeek], out startWeek);
+            int.TryParse(paramters[(int)CalendarParameter.CalendarEndWeek], out endWeek);
 
-                                     StartDate =
-                DateTime.Now.Date.AddDays(x*7);
+            StartDate =
+                DateTime.Now.Date.AddDays(startWeek*7);
 
-                                        EndDate = DateTime.Now.Date.AddDays(y*7);
+            EndDate = DateTime.Now.Date.AddDays(endWeek*7);
             
         }
 
@@ -63,8 +63,8 @@ namespace CalendarSync
             if (string.IsNullOrEmpty(ConnectionString)) ConnectionString = Settings.Default.wbMasterConnectionString;
 
             var resses = new List<Ress>();
-            Exchange calendarProvider;
-            Gmail calendarProvider1;
+            Exchange exchangeProvider;
+            Gmail gmailProvider;
 
             
             using (var conn = new FennoRelDataContext(ConnectionString))
@@ -87,7 +87,7 @@ namespace CalendarSync
                         switch ((ProviderType) (ress.CalendarImportType ?? 0))
                         {
                             case ProviderType.ExhangeProvider:
-                                calendarProvider = new Exchange
+                                exchangeProvider = new Exchange
                                                            {
                                                                IgnoreCats = ignoreCats,
                                                                ConnectionString = ConnectionString,
@@ -98,10 +98,10 @@ namespace CalendarSync
                                                                Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
 
                                                            };
-                                calendarProvider.Run();
+                                exchangeProvider.Run();
                                 break;
                             case ProviderType.GmailProvider:
-                                calendarProvider1 = new Gmail
+                                gmailProvider = new Gmail
                                                             {
                                                                 IgnoreCats = ignoreCats,
                                                                 ConnectionString = ConnectionString,
@@ -111,7 +111,7 @@ namespace CalendarSync
                                                                 AgentId = agentId,
                                                                 Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
                                                             };
-                                calendarProvider1.Run();
+                                gmailProvider.Run();
                                 break;
                         }
                         Logger.Log("Succesfull finish", null);
@@ -145,8 +145,8 @@ namespace CalendarSync
                     {
                         try
                         {
-                            calendarProvider = null;
-                            calendarProvider1 = null;
+                            exchangeProvider = null;
+                            gmailProvider = null;
                             ress.CalendarImportLastSync = DateTime.Now;
                             conn.SubmitChanges();
                         }
