@@ -71,11 +71,11 @@ namespace CalendarSync
             {
                 resses.AddRange(conn.Resses.Where(x => x.CalendarImportUser != string.Empty && x.CalendarImportPassword != string.Empty && x.CalendarImportSyncAction != 0 && x.Emp != null && (x.Emp.DomainLoginName != string.Empty)).ToList());
                 var ignoreCats = conn.GetSysVal("575").ConvertToList();
-                var sys862 = new decimal(0);
-                decimal.TryParse(conn.GetSysVal("862"), out sys862);
-                var sys877 = int.Parse(conn.GetSysVal("877"));
+                var defaultTimeZoneOffset = new decimal(0);
+                decimal.TryParse(conn.GetSysVal("862"), out defaultTimeZoneOffset);
+                var maxFailedLoginAttempts = int.Parse(conn.GetSysVal("877"));
                 
-                foreach (var ress in resses.Where(x => x.CalendarImportSyncAction != 0 && x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < sys877))
+                foreach (var ress in resses.Where(x => x.CalendarImportSyncAction != 0 && x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < maxFailedLoginAttempts))
                 {
                     Logger.Ress = ress;
                     Logger.SessionId = Guid.NewGuid().ToString();
@@ -95,7 +95,7 @@ namespace CalendarSync
                                                                StartDate = StartDate,
                                                                EndDate = EndDate,
                                                                AgentId = agentId,
-                                                               Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
+                                                               Offset = (ress.CalendarImportTimeZoneOffset ?? defaultTimeZoneOffset),
 
                                                            };
                                 exchangeProvider.Run();
@@ -109,7 +109,7 @@ namespace CalendarSync
                                                                 StartDate = StartDate,
                                                                 EndDate = EndDate,
                                                                 AgentId = agentId,
-                                                                Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
+                                                                Offset = (ress.CalendarImportTimeZoneOffset ?? defaultTimeZoneOffset),
                                                             };
                                 gmailProvider.Run();
                                 break;
@@ -179,20 +179,20 @@ namespace CalendarSync
         private void LoginFailed(Ress ress, FennoRelDataContext conn)
         {
             ress.CalendarImportFailedLoginAttemptCount++;
-            var sys877 = int.Parse(conn.GetSysVal("877"));
-            if (sys877 <= ress.CalendarImportFailedLoginAttemptCount)
+            var maxFailedLoginAttempts = int.Parse(conn.GetSysVal("877"));
+            if (maxFailedLoginAttempts <= ress.CalendarImportFailedLoginAttemptCount)
             {
                 string txt =
                     "Calendar import has been disabled for your account until you change username, password or server because of to many failed login attempts.";
                 txt += Environment.NewLine + Environment.NewLine;
                 txt += "These settings can be changed from the my settings sidebar";
 
-                int? sid = 7;
-                int? kid = null;
-                int? pid = null;
-                int? akqnr = null;
+                int? refType = 7;
+                int? refId = null;
+                int? groupId = null;
+                int? conversationId = null;
                 int? resultId = null;
-                conn.ConversationsAdd(ress.RessID, txt, ref sid, ref kid, ref pid, ref akqnr, true, false, null, true,
+                conn.ConversationsAdd(ress.RessID, txt, ref refType, ref refId, ref groupId, ref conversationId, true, false, null, true,
                                       "CalendarImportMaxFailedLoginAttempt", false, true, ref resultId);
                 ress.CalendarImportSyncAction = 0;
             }
