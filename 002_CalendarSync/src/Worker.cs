@@ -34,16 +34,16 @@ namespace CalendarSync
                         RunSp();
                         return EmptyTodo();
                     case 4:
-                        Todo test = new Todo
+                        Todo todo = new Todo
                                         {
                                             DeletedItems = new List<CalendarEvent>(),
                                             CreatedItems = new List<CalendarEvent>(),
                                             UpdatedItems = new List<CalendarEvent>(),
                                             NoneItems = new List<CalendarEvent>()
                                         };
-                        test.DeletedItems.AddRange(items.Where(x => x.IsFennoRel));
+                        todo.DeletedItems.AddRange(items.Where(x => x.IsFennoRel));
                         Ress.CalendarImportSyncAction = 0;
-                        return test;
+                        return todo;
                     case 5:
                         CleanData();
                         RunSp();
@@ -66,7 +66,7 @@ namespace CalendarSync
                 }
             }
 
-            CleanData2();
+            CleanImportedData();
 
             return GetItems();
         }
@@ -97,7 +97,7 @@ namespace CalendarSync
         /// Removes the resource's imported external rows once the stored procedure has read them,
         /// so that only FennoRel's own rows, the work for the external calendar, are left.
         /// </summary>
-        private void CleanData2()
+        private void CleanImportedData()
         {
             using (FennoRelDataContext context = new FennoRelDataContext(ConnectionString))
             {
