@@ -15,7 +15,7 @@ namespace CalendarSync.Provider
     {
         private CalendarService service = null;
         private IEnumerable<EventEntry> gmailEvents = null;
-        private string tmpPostUri;
+        private string defaultPostUri;
 
         protected override string AddEvent(CalendarEvent calendarEvent)
         {
@@ -36,12 +36,12 @@ namespace CalendarSync.Provider
             ExtendedProperty extendedProperty = new ExtendedProperty((calendarEvent.TaskId ?? 0).ToString(), "TaskId");
             entry.ExtensionElements.Add(extendedProperty);
 
-            Uri postUri = new Uri(tmpPostUri ?? GetFennoRelCalenderURI(service, Ress.CalendarImportCalendar));
+            Uri postUri = new Uri(defaultPostUri ?? GetFennoRelCalendarURI(service, Ress.CalendarImportCalendar));
 
             if (calendarEvent.IsAbsence)
-                postUri = new Uri(GetFennoRelCalenderURI(service, "FennoRel Absence"));
+                postUri = new Uri(GetFennoRelCalendarURI(service, "FennoRel Absence"));
             else if (calendarEvent.IsPipeline)
-                postUri = new Uri(GetFennoRelCalenderURI(service, "FennoRel Pipeline"));
+                postUri = new Uri(GetFennoRelCalendarURI(service, "FennoRel Pipeline"));
 
             EventEntry returnedEntry = service.Insert(postUri, entry);
 
@@ -122,10 +122,10 @@ namespace CalendarSync.Provider
             var calendars = resultFeed.Entries;
             foreach (AtomEntry calendarEntry in calendars)
             {
-                var tmpAdmin = service.Credentials.Username.Replace("@", "%40").ToLower();
+                var encodedUsername = service.Credentials.Username.Replace("@", "%40").ToLower();
 
                 if (calendarEntry.Title.Text == "FennoRel" || calendarEntry.Title.Text == "FennoRel Absence" || calendarEntry.Title.Text == "FennoRel Pipeline"
-                    || calendarEntry.Id.AbsoluteUri.ToLower().EndsWith(tmpAdmin))
+                    || calendarEntry.Id.AbsoluteUri.ToLower().EndsWith(encodedUsername))
                 {
                     try
                     {
@@ -140,10 +140,10 @@ namespace CalendarSync.Provider
                         {
                             if (calendarEntry.Title.Text == "FennoRel" || calendarEntry.Title.Text == "FennoRel Absence" || calendarEntry.Title.Text == "FennoRel Pipeline")
                             {
-                                CalendarQuery query2 = new CalendarQuery();
-                                query2.Uri = new Uri("https://www.google.com/calendar/feeds/default/owncalendars/full");
-                                CalendarFeed resultFeed2 = service.Query(query2);
-                                var wbcals = resultFeed2.Entries.Where(x => x.Title.Text == "FennoRel" || x.Title.Text == "FennoRel Absence" || x.Title.Text == "FennoRel Pipeline");
+                                CalendarQuery ownCalendarsQuery = new CalendarQuery();
+                                ownCalendarsQuery.Uri = new Uri("https://www.google.com/calendar/feeds/default/owncalendars/full");
+                                CalendarFeed ownCalendarsFeed = service.Query(ownCalendarsQuery);
+                                var wbcals = ownCalendarsFeed.Entries.Where(x => x.Title.Text == "FennoRel" || x.Title.Text == "FennoRel Absence" || x.Title.Text == "FennoRel Pipeline");
 
                                 foreach (CalendarEntry calEntry in wbcals)
                                     calEntry.Delete();
@@ -151,7 +151,7 @@ namespace CalendarSync.Provider
                             }
                         }
 
-                        EventQuery tmpQuery = new EventQuery();
+                        EventQuery eventQuery = new EventQuery();
                         var postUri = url;
 
                         if (string.IsNullOrEmpty(postUri))
@@ -159,16 +159,16 @@ namespace CalendarSync.Provider
                             return null;
                         }
 
-                        tmpQuery.Uri = new Uri(postUri);
-                        tmpQuery.NumberToRetrieve = int.MaxValue;
-                        if (StartDate.HasValue) tmpQuery.StartTime = StartDate.Value.Date;
-                        if (EndDate.HasValue) tmpQuery.EndTime = EndDate.Value.Date.AddDays(1).AddSeconds(-1);
+                        eventQuery.Uri = new Uri(postUri);
+                        eventQuery.NumberToRetrieve = int.MaxValue;
+                        if (StartDate.HasValue) eventQuery.StartTime = StartDate.Value.Date;
+                        if (EndDate.HasValue) eventQuery.EndTime = EndDate.Value.Date.AddDays(1).AddSeconds(-1);
 
-                        EventFeed fmyFeed = service.Query(tmpQuery);
+                        EventFeed eventFeed = service.Query(eventQuery);
 
                         int foundEvents = 0;
 
-                        foreach (EventEntry item in fmyFeed.Entries.Cast<EventEntry>().ToList())
+                        foreach (EventEntry item in eventFeed.Entries.Cast<EventEntry>().ToList())
                         {
                             if (item.Status.Value == "http://schemas.google.com/g/2005#event.canceled")
                                 continue;
@@ -193,7 +193,7 @@ namespace CalendarSync.Provider
                             }
                         }
                         Logger.Debug(string.Format("Found {0} in '{1}'", foundEvents, calendarEntry.Title.Text));
-                        entries.AddRange(fmyFeed.Entries.Cast<EventEntry>().ToList());
+                        entries.AddRange(eventFeed.Entries.Cast<EventEntry>().ToList());
                     }
                     catch (Exception ex)
                     {
@@ -211,13 +211,13 @@ namespace CalendarSync.Provider
         public override void Run()
         {
             Setup();
-            var t2 = DateTime.Now;
+            var start = DateTime.Now;
 
-            List<CalendarEvent> fennorelItems = GetExternalEvents();
-            Logger.Debug("GetExternalEvents: " + (DateTime.Now - t2).ToString());
+            List<CalendarEvent> externalEvents = GetExternalEvents();
+            Logger.Debug("GetExternalEvents: " + (DateTime.Now - start).ToString());
 
-            Logger.Debug("External items: " + fennorelItems.Count);
-            Logger.Log("External items: " + fennorelItems.Count);
+            Logger.Debug("External items: " + externalEvents.Count);
+            Logger.Log("External items: " + externalEvents.Count);
 
             var worker = new Worker()
             {
@@ -231,7 +231,7 @@ namespace CalendarSync.Provider
                 Offset = Offset
             };
 
-            var diff = worker.HandleItems(fennorelItems);
+            var diff = worker.HandleItems(externalEvents);
 
             foreach (var createdItem in diff.CreatedItems)
             {
@@ -272,7 +272,7 @@ namespace CalendarSync.Provider
             return _service;
         }
 
-        private string GetFennoRelCalenderURI(CalendarService service, string calendar)
+        private string GetFennoRelCalendarURI(CalendarService service, string calendar)
         {
             var retval = string.Empty;
 
@@ -283,10 +283,10 @@ namespace CalendarSync.Provider
             query.Uri = new Uri("https://www.google.com/calendar/feeds/default/allcalendars/full");
             CalendarFeed resultFeed = service.Query(query);
 
-            var calender = resultFeed.Entries.FirstOrDefault(x => x.Title.Text == calendar);
-            if (calender != null)
+            var calendarEntry = resultFeed.Entries.FirstOrDefault(x => x.Title.Text == calendar);
+            if (calendarEntry != null)
             {
-                var calendarUri = calender.Id.AbsoluteUri.Substring(55);
+                var calendarUri = calendarEntry.Id.AbsoluteUri.Substring(55);
                 retval = "https://www.google.com/calendar/feeds";
                 if (!calendarUri.StartsWith("/"))
                     retval += "/";
@@ -295,11 +295,11 @@ namespace CalendarSync.Provider
             else
             {
                 CreateCalendar(service, calendar);
-                return GetFennoRelCalenderURI(service, calendar);
+                return GetFennoRelCalendarURI(service, calendar);
             }
 
             if (calendar == (string.IsNullOrEmpty(Ress.CalendarImportCalendar) ? "FennoRel" : Ress.CalendarImportCalendar))
-                tmpPostUri = retval;
+                defaultPostUri = retval;
 
             return retval;
         }
