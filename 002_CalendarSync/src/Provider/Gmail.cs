@@ -152,14 +152,13 @@ namespace CalendarSync.Provider
                         }
 
                         EventQuery eventQuery = new EventQuery();
-                        var postUri = url;
 
-                        if (string.IsNullOrEmpty(postUri))
+                        if (string.IsNullOrEmpty(url))
                         {
                             return null;
                         }
 
-                        eventQuery.Uri = new Uri(postUri);
+                        eventQuery.Uri = new Uri(url);
                         eventQuery.NumberToRetrieve = int.MaxValue;
                         if (StartDate.HasValue) eventQuery.StartTime = StartDate.Value.Date;
                         if (EndDate.HasValue) eventQuery.EndTime = EndDate.Value.Date.AddDays(1).AddSeconds(-1);
