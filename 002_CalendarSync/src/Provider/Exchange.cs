@@ -32,13 +32,6 @@ namespace CalendarSync.Provider
             {
                 Appointment newAppointment = new Appointment();
 
-                ExtendedProperty extendedProperty = new ExtendedProperty
-                {
-                    PropertyPath = (ExtendedPropertyPath)MapiPropertyTag.PR_STORE_ENTRYID
-                };
-
-                extendedProperty.Value = calendarEvent.TaskId.ToString();
-
                 var categories = new List<string> { "FennoRel" };
                 if (calendarEvent.IsAbsence)
                     categories.Add("FennoRel Absence");
@@ -116,7 +109,6 @@ namespace CalendarSync.Provider
                 return DeleteFennoRelItems();
             }
 
-            List<CalendarEvent> extEvents = new List<CalendarEvent>();
             exchItems = new List<CalendarEvent>();
             mbFolder = new StandardFolderId(StandardFolder.Calendar);
 
