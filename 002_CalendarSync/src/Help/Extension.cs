@@ -77,9 +77,9 @@ namespace CalendarSync.Help
         public static CalendarEvent Convert(
             this Independentsoft.Exchange.Appointment appointment, int ressId)
         {
-            var temp = appointment.Categories.Aggregate(string.Empty,
+            var categories = appointment.Categories.Aggregate(string.Empty,
                                                                      (current, c) => current + (c + ";"));
-            temp = temp.EndsWith(";") ? temp.Remove(temp.Length - 1) : temp;
+            categories = categories.EndsWith(";") ? categories.Remove(categories.Length - 1) : categories;
                 var calendar = new CalendarEvent
                 {
                     Body = appointment.BodyPlainText,
@@ -88,14 +88,14 @@ namespace CalendarSync.Help
                     StartDate = appointment.StartTime,
                     IsPrivate = appointment.IsPrivate,
                     EventId = appointment.ItemId.Id,
-                    Categori = temp,
+                    Categori = categories,
                     ResourceId = ressId,
                     AllDayEvent = appointment.IsAllDayEvent,
                     ModifiedDate = appointment.LastModifiedTime,
                     IsTask = appointment.BusyStatus == Independentsoft.Exchange.BusyStatus.Free,
-                    IsFennoRel = temp.Contains(FennoRelTag),
-                    IsAbsence = temp.Contains(FennoRelAbsenceTag),
-                    IsPipeline = temp.Contains(FennoRelPipelineTag),
+                    IsFennoRel = categories.Contains(FennoRelTag),
+                    IsAbsence = categories.Contains(FennoRelAbsenceTag),
+                    IsPipeline = categories.Contains(FennoRelPipelineTag),
                     ActionType = ActionType.None
                 };
             if(appointment.BusyStatus == Independentsoft.Exchange.BusyStatus.Tentative)
@@ -131,7 +131,7 @@ namespace CalendarSync.Help
             if (item.EventId.StartsWith("Weeknum")) return null;
             foreach (var time in item.Times)
             {
-                var gmailOld = new CalendarEvent()
+                var gmailEvent = new CalendarEvent()
                                    {
                                        Body = item.Content.Content,
                                        Subject = item.Title.Text,
@@ -145,15 +145,15 @@ namespace CalendarSync.Help
                                            time.AllDay,
                                    };
 
-                gmailOld.IsPrivate = item.EventVisibility.Value == "http://schemas.google.com/g/2005#event.private";
+                gmailEvent.IsPrivate = item.EventVisibility.Value == "http://schemas.google.com/g/2005#event.private";
                 var busy = item.EventTransparency.Value;
-                gmailOld.IsTask = busy == "http://schemas.google.com/g/2005#event.transparent";
-                gmailOld.TaskId = item.FindExtensions("extendedProperty",
+                gmailEvent.IsTask = busy == "http://schemas.google.com/g/2005#event.transparent";
+                gmailEvent.TaskId = item.FindExtensions("extendedProperty",
                                                       "http://schemas.google.com/g/2005").OfType
                     <ExtendedProperty>().Where(x => x.Name == "TaskId")
                     .Select(x => x.IntegerValue).SingleOrDefault();
-                gmailOld.EventId = gmailOld.EventId.CustomizeEventId(time.StartTime);
-                result.Add(gmailOld);
+                gmailEvent.EventId = gmailEvent.EventId.CustomizeEventId(time.StartTime);
+                result.Add(gmailEvent);
             }
             return result;
 
