@@ -42,8 +42,8 @@ namespace CalendarSync.Help
             {
                 string error = ex != null ? ex.Message : null;
                 string stacktrace = ex != null ? ex.ToString() : null;
-                var tylog = string.Format("{1}: {2}/{3} - {0}", msg, DateTime.Now, Ress.RessID, Ress.CalendarImportUser);
-                if (Log4Net != null) Log4Net.Info(tylog);;
+                var logLine = string.Format("{1}: {2}/{3} - {0}", msg, DateTime.Now, Ress.RessID, Ress.CalendarImportUser);
+                if (Log4Net != null) Log4Net.Info(logLine);
                 if (!string.IsNullOrEmpty(stacktrace)) Ress.CalenderImportLastSyncSuccessful = false;
                 var message = new CalendarImportLog
                 {
@@ -62,8 +62,8 @@ namespace CalendarSync.Help
 
         public static void Debug(string msg)
         {
-            var tylog = string.Format("DEBUG: {1}: {2} - {0}", msg, DateTime.Now, Ress.RessID);
-            if (Log4Net != null) Log4Net.Debug(tylog); ;
+            var logLine = string.Format("DEBUG: {1}: {2} - {0}", msg, DateTime.Now, Ress.RessID);
+            if (Log4Net != null) Log4Net.Debug(logLine);
         }
     }
 }
