@@ -70,12 +70,12 @@ namespace CalendarSync.Base
         {
             using (var db = new DataClassesDataContext(ConnectionString))
             {
-                string ex = db.GetSysVal("879");
-                if (string.IsNullOrEmpty(ex))
+                string exchangeVersion = db.GetSysVal("879");
+                if (string.IsNullOrEmpty(exchangeVersion))
                 {
                     // A missing system value becomes 0, so Version ends up 0; any other
                     // non-numeric text makes int.Parse throw.
-                    ex = "0";
+                    exchangeVersion = "0";
                 }
 
                 var adminUser = new AdminUser
@@ -84,7 +84,7 @@ namespace CalendarSync.Base
                     Password = db.bsDeEncode(db.GetSysVal("MsExchSyncPW")),
                     URL = db.GetSysVal("878"),
                     Username = db.GetSysVal("MsExchSyncAdmin"),
-                    Version = int.Parse(ex)
+                    Version = int.Parse(exchangeVersion)
                 };
                 this.AdminUser = adminUser;
                 return adminUser;
