@@ -26,15 +26,15 @@ namespace CalendarSync
         {
             ConnectionString = connectionString;
             this.agentId = agentId;
-            var x = 0;
-            var y = 0;
-            int.TryParse(paramters[(int)CalendarParameter.CalendarStartWeek], out x);
-            int.TryParse(paramters[(int)CalendarParameter.CalendarEndWeek], out y);
+            var startWeek = 0;
+            var endWeek = 0;
+            int.TryParse(paramters[(int)CalendarParameter.CalendarStartWeek], out startWeek);
+            int.TryParse(paramters[(int)CalendarParameter.CalendarEndWeek], out endWeek);
 
-                                     StartDate =
-                DateTime.Now.Date.AddDays(x*7);
+            StartDate =
+                DateTime.Now.Date.AddDays(startWeek*7);
 
-                                        EndDate = DateTime.Now.Date.AddDays(y*7);
+            EndDate = DateTime.Now.Date.AddDays(endWeek*7);
             
         }
 
@@ -63,19 +63,19 @@ namespace CalendarSync
             if (string.IsNullOrEmpty(ConnectionString)) ConnectionString = Settings.Default.wbMasterConnectionString;
 
             var resses = new List<Ress>();
-            Exchange calendarProvider;
-            Gmail calendarProvider1;
+            Exchange exchangeProvider;
+            Gmail gmailProvider;
 
             
             using (var conn = new FennoRelDataContext(ConnectionString))
             {
                 resses.AddRange(conn.Resses.Where(x => x.CalendarImportUser != string.Empty && x.CalendarImportPassword != string.Empty && x.CalendarImportSyncAction != 0 && x.Emp != null && (x.Emp.DomainLoginName != string.Empty)).ToList());
                 var ignoreCats = conn.GetSysVal("575").ConvertToList();
-                var sys862 = new decimal(0);
-                decimal.TryParse(conn.GetSysVal("862"), out sys862);
-                var sys877 = int.Parse(conn.GetSysVal("877"));
+                var defaultTimeZoneOffset = new decimal(0);
+                decimal.TryParse(conn.GetSysVal("862"), out defaultTimeZoneOffset);
+                var maxFailedLoginAttempts = int.Parse(conn.GetSysVal("877"));
                 
-                foreach (var ress in resses.Where(x => x.CalendarImportSyncAction != 0 && x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < sys877))
+                foreach (var ress in resses.Where(x => x.CalendarImportSyncAction != 0 && x.RessAktiv && x.CalendarImportFailedLoginAttemptCount < maxFailedLoginAttempts))
                 {
                     Logger.Ress = ress;
                     Logger.SessionId = Guid.NewGuid().ToString();
@@ -87,7 +87,7 @@ namespace CalendarSync
                         switch ((ProviderType) (ress.CalendarImportType ?? 0))
                         {
                             case ProviderType.ExhangeProvider:
-                                calendarProvider = new Exchange
+                                exchangeProvider = new Exchange
                                                            {
                                                                IgnoreCats = ignoreCats,
                                                                ConnectionString = ConnectionString,
@@ -95,13 +95,13 @@ namespace CalendarSync
                                                                StartDate = StartDate,
                                                                EndDate = EndDate,
                                                                AgentId = agentId,
-                                                               Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
+                                                               Offset = (ress.CalendarImportTimeZoneOffset ?? defaultTimeZoneOffset),
 
                                                            };
-                                calendarProvider.Run();
+                                exchangeProvider.Run();
                                 break;
                             case ProviderType.GmailProvider:
-                                calendarProvider1 = new Gmail
+                                gmailProvider = new Gmail
                                                             {
                                                                 IgnoreCats = ignoreCats,
                                                                 ConnectionString = ConnectionString,
@@ -109,9 +109,9 @@ namespace CalendarSync
                                                                 StartDate = StartDate,
                                                                 EndDate = EndDate,
                                                                 AgentId = agentId,
-                                                                Offset = (ress.CalendarImportTimeZoneOffset ?? sys862),
+                                                                Offset = (ress.CalendarImportTimeZoneOffset ?? defaultTimeZoneOffset),
                                                             };
-                                calendarProvider1.Run();
+                                gmailProvider.Run();
                                 break;
                         }
                         Logger.Log("Succesfull finish", null);
@@ -145,8 +145,8 @@ namespace CalendarSync
                     {
                         try
                         {
-                            calendarProvider = null;
-                            calendarProvider1 = null;
+                            exchangeProvider = null;
+                            gmailProvider = null;
                             ress.CalendarImportLastSync = DateTime.Now;
                             conn.SubmitChanges();
                         }
@@ -179,20 +179,20 @@ namespace CalendarSync
         private void LoginFailed(Ress ress, FennoRelDataContext conn)
         {
             ress.CalendarImportFailedLoginAttemptCount++;
-            var sys877 = int.Parse(conn.GetSysVal("877"));
-            if (sys877 <= ress.CalendarImportFailedLoginAttemptCount)
+            var maxFailedLoginAttempts = int.Parse(conn.GetSysVal("877"));
+            if (maxFailedLoginAttempts <= ress.CalendarImportFailedLoginAttemptCount)
             {
                 string txt =
                     "Calendar import has been disabled for your account until you change username, password or server because of to many failed login attempts.";
                 txt += Environment.NewLine + Environment.NewLine;
                 txt += "These settings can be changed from the my settings sidebar";
 
-                int? sid = 7;
-                int? kid = null;
-                int? pid = null;
-                int? akqnr = null;
+                int? refType = 7;
+                int? refId = null;
+                int? groupId = null;
+                int? conversationId = null;
                 int? resultId = null;
-                conn.ConversationsAdd(ress.RessID, txt, ref sid, ref kid, ref pid, ref akqnr, true, false, null, true,
+                conn.ConversationsAdd(ress.RessID, txt, ref refType, ref refId, ref groupId, ref conversationId, true, false, null, true,
                                       "CalendarImportMaxFailedLoginAttempt", false, true, ref resultId);
                 ress.CalendarImportSyncAction = 0;
             }
