@@ -32,6 +32,13 @@ namespace CalendarSync.Provider
             {
                 Appointment newAppointment = new Appointment();
 
+                ExtendedProperty extendedProperty = new ExtendedProperty
+                {
+                    PropertyPath = (ExtendedPropertyPath)MapiPropertyTag.PR_STORE_ENTRYID
+                };
+
+                extendedProperty.Value = calendarEvent.TaskId.ToString();
+
                 var categories = new List<string> { "FennoRel" };
                 if (calendarEvent.IsAbsence)
                     categories.Add("FennoRel Absence");
