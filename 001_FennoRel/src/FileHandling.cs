@@ -13,13 +13,13 @@ namespace FennoRel
         public static string Getfilename(string path)
         {
 
-            string[] Opsplit = path.Split('\\');
-            string file = Opsplit[path.Split(new char[] { '\\' }).Length - 1];
+            string[] backslashParts = path.Split('\\');
+            string file = backslashParts[path.Split(new char[] { '\\' }).Length - 1];
 
             if (file.Contains("/"))
             {
-                string[] Opsplit2 = path.Split('/');
-                file = Opsplit2[path.Split(new char[] { '/' }).Length - 1];
+                string[] slashParts = path.Split('/');
+                file = slashParts[path.Split(new char[] { '/' }).Length - 1];
             }
 
             return file;
@@ -28,9 +28,9 @@ namespace FennoRel
         public static string ReplaceCmdLikeVars(string item)
         {
             var envVars = Environment.GetEnvironmentVariables();
-            foreach (DictionaryEntry item2 in envVars)
+            foreach (DictionaryEntry envVar in envVars)
             {
-                item = Regex.Replace(item, "%" + item2.Key.ToString().ToLower() + "%", item2.Value.ToString(), RegexOptions.IgnoreCase);
+                item = Regex.Replace(item, "%" + envVar.Key.ToString().ToLower() + "%", envVar.Value.ToString(), RegexOptions.IgnoreCase);
             }
 
             return item;
