@@ -29,8 +29,8 @@ namespace FennoRel.Log4net
                 do
                 {
                     logMessageDelegate = check;
-                    LogMessageDelegate logMessageDelegate1 = (LogMessageDelegate)Delegate.Combine(logMessageDelegate, value);
-                    check = System.Threading.Interlocked.CompareExchange<LogMessageDelegate>(ref this.logMessage, logMessageDelegate1, logMessageDelegate);
+                    LogMessageDelegate updated = (LogMessageDelegate)Delegate.Combine(logMessageDelegate, value);
+                    check = System.Threading.Interlocked.CompareExchange<LogMessageDelegate>(ref this.logMessage, updated, logMessageDelegate);
                 }
                 while (check != logMessageDelegate);
             }
@@ -41,8 +41,8 @@ namespace FennoRel.Log4net
                 do
                 {
                     logMessageDelegate = check;
-                    LogMessageDelegate logMessageDelegate1 = (LogMessageDelegate)Delegate.Remove(logMessageDelegate, value);
-                    check = System.Threading.Interlocked.CompareExchange<LogMessageDelegate>(ref this.logMessage, logMessageDelegate1, logMessageDelegate);
+                    LogMessageDelegate updated = (LogMessageDelegate)Delegate.Remove(logMessageDelegate, value);
+                    check = System.Threading.Interlocked.CompareExchange<LogMessageDelegate>(ref this.logMessage, updated, logMessageDelegate);
                 }
                 while (check != logMessageDelegate);
             }
@@ -62,7 +62,7 @@ namespace FennoRel.Log4net
         #endregion
 
         #region Definitions
-        ILog log = LogManager.GetLogger(typeof(global::FennoRel.Log4net.LogEventRaiser));
+        ILog log = LogManager.GetLogger(typeof(LogEventRaiser));
         MemoryAppender appender = new MemoryAppender();
         System.Timers.Timer logTimer = new System.Timers.Timer();
 
