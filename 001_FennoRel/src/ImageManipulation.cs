@@ -111,7 +111,7 @@ namespace FennoRel
             using (Bitmap bmpImage = new Bitmap(img))
             {
                 Bitmap bmpCrop = bmpImage.Clone(cropArea, bmpImage.PixelFormat);
-                return (Image)(bmpCrop);
+                return bmpCrop;
             }
         }
 
