@@ -25,13 +25,13 @@ namespace FennoRel
                 {
                     return string.Format(@"{0}\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
                 }
-                else if (File.Exists(string.Format(@"{0}\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.Personal))))
+                else if (File.Exists(string.Format(@"{0}\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments))))
                 {
-                    return string.Format(@"{0}\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+                    return string.Format(@"{0}\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
                 }
-                else if (File.Exists(string.Format(@"{0}\fennorel\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.Personal))))
+                else if (File.Exists(string.Format(@"{0}\fennorel\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments))))
                 {
-                    return string.Format(@"{0}\fennorel\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+                    return string.Format(@"{0}\fennorel\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
                 }
                 else if (File.Exists(string.Format(@"{0}\fennorel.mde", Environment.GetFolderPath(Environment.SpecialFolder.Personal))))
                 {

@@ -12,12 +12,12 @@ namespace FennoRel
             {
                 bool mapped = false;
                 var drives = driveSearcher.GetInstances();
-                foreach (ManagementObject sharedURL in drives)
+                foreach (ManagementObject connection in drives)
                 {
-                    if (sharedURL["LocalName"] != null && sharedURL["LocalName"].ToString().ToLower() == localname.ToLower())
+                    if (connection["LocalName"] != null && connection["LocalName"].ToString().ToLower() == localname.ToLower())
                     {
                         mapped = true;
-                        if (remotePath.ToLower() != sharedURL["RemotePath"].ToString().ToLower())
+                        if (remotePath.ToLower() != connection["RemotePath"].ToString().ToLower())
                         {
                             DeleteDrive(localname);
                             Mapdrive(localname, remotePath);

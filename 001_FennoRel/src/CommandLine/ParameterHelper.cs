@@ -43,7 +43,7 @@ namespace FennoRel.CommandLine
             var p = parameters.SingleOrDefault(x => x.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
 
             if (p != null)
-                return (T)(p).Value;
+                return (T)p.Value;
             else
                 return default(T);
         }
@@ -55,24 +55,24 @@ namespace FennoRel.CommandLine
         public void ReadArgsFromProgram(int skip = 0)
         {
             var args =System.Environment.GetCommandLineArgs();
-            bool readAlias = false;
-            string prameterName = string.Empty;
+            bool expectValue = false;
+            string parameterName = string.Empty;
 
             // Element 0 is the executable, hence skip+1. Arguments alternate as /name value, so
             // /Server db1 sets Server to db1. Right after a /name, the next argument is always
             // taken as the value, even when it starts with /. A value without a /name before it is skipped.
             for (int i = skip+1; i < args.Length; i++)
             {
-                if (args[i].StartsWith("/") && !readAlias)
+                if (args[i].StartsWith("/") && !expectValue)
                 {
-                    prameterName = args[i].Remove(0, 1);
-                    readAlias = true;
+                    parameterName = args[i].Remove(0, 1);
+                    expectValue = true;
                 }
-                else if (readAlias)
+                else if (expectValue)
                 {
-                    SetParamterValue(prameterName, args[i]);
+                    SetParamterValue(parameterName, args[i]);
 
-                    readAlias = false;
+                    expectValue = false;
                 }
             }
         }
